@@ -1,0 +1,699 @@
+/*
+ * Implements the page lifecycle and the arming logic. The establish methods register attributes,
+ * properties, actions and events. RetrieveAttributes loads saved values, and Link wires handlers
+ * and draws the page. After that, update refreshes availability, mode, text lines, icons and alarm
+ * events. A drop-down choice becomes an arming request through putArmingMode and is recorded as
+ * pending. Later, update (through pendingOk) or pendingTimerElapsed either accepts the panel's
+ * reported mode or puts it back in the drop-down. The mode list, the pending request and its timer
+ * are shared between timer callbacks and UI-driven calls under _lockUI.
+ */
+using System;
+using System.Linq;
+using Crestron.DeviceDrivers.EntityModel;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+using SOLNOTEC.BaseClass.EntityModel;
+using SOLNOTEC.SDK.Extension;
+using SOLNOTEC.Support;
+
+#region SOLNOTEC.SDK.EntityModel
+
+namespace SOLNOTEC.SDK.EntityModel
+{
+	public partial class CPLLCSDKDeviceSecurity : ICPLLCDevicePage
+	{
+		#region IXDeviceBase
+		internal SOLNOTEC.BaseClass.EntityModel.SOLNOTECSecuritySystemDevice inDevice() { return _device; }
+		internal void inDevice(SOLNOTEC.BaseClass.EntityModel.SOLNOTECSecuritySystemDevice value) { _device = value; }
+		internal ICPLLCOwner inOwner() { return _owner; }
+		internal void inOwner(ICPLLCOwner value) { _owner = value; }
+		internal CPLLCSDKDeviceSettings inSettings() { return _settings; }
+		internal void inSettings(CPLLCSDKDeviceSettings value) { _settings = value; }
+
+		/// <summary>
+		/// The timer and the pending request are cleared under the lock, so a timer callback that
+		/// is already running finds nothing pending and returns.
+		/// </summary>
+		public void Dispose()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice()?.Name + SOLNOTECAppConstants.cDisposing);
+			_enableDisable?.Dispose();
+			_screen?.Dispose();
+			_pinCode?.Dispose();
+			_dropModes?.Dispose();
+			_textList?.Dispose();
+			lock (_lockUI)
+			{
+				_armingModePendingTimer?.Dispose();
+				_armingModePendingTimer = null;
+				_armingModePending = null;
+			}
+		}
+
+		public void setOutput(Action<string> console, Action<string, Exception> exception)
+		{
+			onConsole = console;
+			onException = exception;
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice()?.Name + SOLNOTECAppConstants.cPageSetSession);
+		}
+
+		/// <summary>
+		/// Without an enable/disable extension, the owner is marked enabled and the full page is
+		/// drawn at once. Otherwise enableDisableChanged redraws it when the extension reports. The
+		/// drop-down is preset to the current mode, or to empty when the device is unavailable,
+		/// before the UI is initialized and refreshed.
+		/// </summary>
+		public void Link()
+		{
+			try
+			{
+				onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cPageLink, SOLNOTECAppConstants.cPage, inDevice().Name, inSettings().isTesting));
+				if (_enableDisable != null)
+				{
+					// The backing field is passed on, so the extensions get the console delegate
+					// even when the onConsole getter would return null.
+					_enableDisable.onConsole = _onConsole;
+					_enableDisable.onException += onException;
+					_enableDisable.onValueChanged += enableDisableChanged;
+				}
+				else
+				{
+					inOwner().isEnabled = true;
+					enableDisableUI(true);
+				}
+				_screen.onConsole = _onConsole;
+				_screen.onException += onException;
+				_textList.onConsole = _onConsole;
+				_textList.onException = onException;
+				_textList.Link(inSettings().isTesting);
+				_pinCode.onConsole = _onConsole;
+				_pinCode.onException += onException;
+				_pinCode.Link(inSettings().isTesting);
+				_pinCode.onPinLocked += pinLocked;
+				_pinCode.onPinUnLocked += pinUnLocked;
+				_dropModes.onConsole = _onConsole;
+				_dropModes.onException = onException;
+				_dropModes.onValueChanged = dropModeChanged;
+				_dropModes.setValue(inDevice().isAvailable ? armingModeCurrent() : string.Empty);
+				updateUIInitialize();
+				updateUI();
+			}
+			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageLinkException, ex); }
+		}
+
+		/// <summary>
+		/// Availability is shown only when licensed and the device is available. The call does
+		/// nothing if the property is missing or is not a bool property.
+		/// </summary>
+		public void licenseStateChanged(bool state)
+		{
+			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cPageLicenseStateChaged, SOLNOTECAppConstants.cPage, inDevice().Name, state));
+			if (!inOwner().Properties.TryGetValue(SOLNOTECAttributes.atValueAvailable, out ICPLLCProperty att))
+			{
+				return;
+			}
+			if (att is SOLNOTECProperty<bool> val)
+			{
+				val.Value = state && inDevice().isAvailable;
+			}
+		}
+
+		/// <summary>
+		/// All attributes are added between beginExtension and endExtension. addAttributes lets the
+		/// caller add its own attributes before endExtension applies func.
+		/// </summary>
+		public void establishAttributes(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func)
+		{
+			try
+			{
+				onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cPageEstablishAttributes, SOLNOTECAppConstants.cPage, inDevice().Name, inOwner().isTesting, _code));
+				inOwner().beginExtension(true);
+				_screen.establishAttributes();
+				_pinCode.establishAttributes();
+				_dropModes.establishAttributes();
+				_enableDisable?.establishAttributes();
+				if (_code)
+				{
+					inOwner().nd.addString(ioCode, SOLNOTECTelemetry.ioCode, null, string.Empty, false);
+				}
+				addAttributes?.Invoke();
+				inOwner().endExtension(func);
+			}
+			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageEstablishAttributesException, ex); }
+		}
+
+		/// <summary>
+		/// The pin code is read first so that hasPin is already set when enableDisableUI builds the
+		/// page. A missing stored code becomes empty, and surrounding blanks are trimmed.
+		/// </summary>
+		public void RetrieveAttributes()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageRetrieveAttributes);
+			_pinCode?.retrieveAttributes();
+			inSettings().hasPin = _pinCode?.hasPinCode == true;
+			_screen?.retrieveAttributes();
+			_enableDisable?.retrieveAttributes();
+			enableDisableUI(_enableDisable?.State ?? true);
+			_armingModeRestore = _code ? (inOwner().nd.getString(ioCode) ?? string.Empty).Trim() : string.Empty;
+			_dropModes.retrieveAttributes(inDevice().isAvailable ? armingModeCurrent() : string.Empty);
+			_changeEvent?.Reset();
+			update();
+		}
+
+		/// <summary>
+		/// The availability property starts as true. The mode list is built and handed to the
+		/// drop-down under the lock. Setting _availableModesReady then allows updateAvailableModes
+		/// to replace the list.
+		/// </summary>
+		public void establishProperties()
+		{
+			try
+			{
+				onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageEstablishProperties);
+				inOwner().Base.establishPropertiesUI();
+				inOwner().Base.establishPropertiesMain();
+				inOwner().Properties[SOLNOTECAttributes.atValueAvailable] = new SOLNOTECProperty<bool>(inOwner(), SOLNOTECAttributes.atValueAvailable) { Value = true };
+				_enableDisable?.establishProperties();
+				_pinCode?.establishProperties();
+				lock (_lockUI)
+				{
+					_availableModes = availableModesBuild();
+					_dropModes.setAvailable(_availableModes);
+					_dropModes.establishProperties();
+					_availableModesReady = true;
+				}
+				_textList.establishProperties();
+			}
+			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageEstablishProperties, ex); }
+		}
+
+		public void establishActions()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageEstablishActions);
+			_enableDisable?.establishActions();
+			_pinCode?.establishActions();
+			_dropModes.establishActions();
+		}
+
+		/// <summary>
+		/// The change and alarm events are removed, and _changeEvent is cleared on every call, so
+		/// calling again does not register them twice. With events turned off, the method returns
+		/// before the drop-down events or the change event are created.
+		/// </summary>
+		public void establishEvents()
+		{
+			try
+			{
+				onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageEstablishEvents);
+				_enableDisable?.establishEvents();
+				_pinCode?.establishEvents();
+				SOLNOTECEvent.Remove(inOwner(), SOLNOTECTelemetry.ceChanged);
+				SOLNOTECEvent.Remove(inOwner(), ceAlarm);
+				_changeEvent = null;
+				if (!inSettings().hasEvents)
+				{
+					return;
+				}
+				lock (_lockUI)
+				{
+					_dropModes.establishEvents();
+					// Tells updateAvailableModes to register the drop-down events again after the
+					// list changes.
+					_onValueChangedReady = true;
+				}
+				_changeEvent = new SOLNOTECChangeEvent(inOwner(), SOLNOTECTelemetry.ceChanged, SOLNOTECAlertEvent.Information, ceAlarm, ceAlarmCleared)
+				{
+					onConsole = _onConsole,
+					onException = onException
+				};
+			}
+			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPageEstablishEvents, ex); }
+		}
+		#endregion
+
+		/// <summary>
+		/// Returns an empty list when the device has no security capability. If no supported
+		/// operations are reported, all three standard modes are offered. Otherwise each standard
+		/// mode appears only when at least one of its operations is supported. Custom modes are
+		/// appended, skipping blank names and duplicates. For example, supported {Disarm,
+		/// StayInstant} with custom ["Night", "Night", ""] gives Disarmed, Armed Stay, Night.
+		/// </summary>
+		private List<string> availableModesBuild()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetAvailableArmingModes);
+			var bret = new List<string>();
+			var ass = inDevice().Capabilities.securitySystem;
+			if (ass == null)
+			{
+				return bret;
+			}
+			var opr = ass.hasSupportedArmingOperations ? ass.supportedArmingOperations ?? new List<SOLNOTECSecuritySystemArmingOperation>() : new List<SOLNOTECSecuritySystemArmingOperation>();
+			if (opr.Count == 0)
+			{
+				bret.Add(cDisarmed);
+				bret.Add(cAway);
+				bret.Add(cStay);
+			}
+			else
+			{
+				if (opr.Contains(SOLNOTECSecuritySystemArmingOperation.Disarm))
+				{
+					bret.Add(cDisarmed);
+				}
+				if (opr.Any(p => _away.Contains(p)))
+				{
+					bret.Add(cAway);
+				}
+				if (opr.Any(p => _stay.Contains(p)))
+				{
+					bret.Add(cStay);
+				}
+			}
+			if (ass.hasSetCustomArmingMode && ass.customArmingOperations != null)
+			{
+				foreach (var cst in ass.customArmingOperations)
+				{
+					if (!string.IsNullOrWhiteSpace(cst) && !bret.Contains(cst))
+					{
+						bret.Add(cst);
+					}
+				}
+			}
+			return bret;
+		}
+
+		/// <summary>
+		/// Returns empty when there is no capability or no reported mode. Any mode other than the
+		/// four standard ones falls back to the custom mode name, or to empty. Callers treat empty
+		/// as unknown: update leaves the drop-down alone and iconState falls back to iconOpen.
+		/// </summary>
+		private string armingModeCurrent()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetCurrentArmingMode);
+			var ass = inDevice().Capabilities.securitySystem;
+			if (ass == null || !ass.hasArmingMode)
+			{
+				return string.Empty;
+			}
+			switch (ass.armingMode)
+			{
+				case SOLNOTECSecuritySystemArmingMode.Disarmed:
+					return cDisarmed;
+				case SOLNOTECSecuritySystemArmingMode.Away:
+				case SOLNOTECSecuritySystemArmingMode.ForceAway:
+					return cAway;
+				case SOLNOTECSecuritySystemArmingMode.Stay:
+				case SOLNOTECSecuritySystemArmingMode.ForceStay:
+					return cStay;
+				default:
+					return ass.customArmingMode ?? string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// Expects a non-empty array. For example, a device supporting ForceAway and AwayInstant
+		/// gets ForceAway from _away, because ForceAway comes earlier in the array. With nothing
+		/// reported or no match, the first entry is sent anyway.
+		/// </summary>
+		private SOLNOTECSecuritySystemArmingOperation operationGet(SOLNOTECSecuritySystemArmingOperation[] operations)
+		{
+			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cGetAvailableArmingOperation, SOLNOTECAppConstants.cPage, inDevice().Name, operations[0]));
+			var opr = inDevice().Capabilities.securitySystem?.supportedArmingOperations;
+			if (opr == null || opr.Count == 0)
+			{
+				return operations[0];
+			}
+			foreach (var op1 in operations)
+			{
+				if (opr.Contains(op1))
+				{
+					return op1;
+				}
+			}
+			return operations[0];
+		}
+
+		private void putArmingMode(string armingMode)
+		{
+			// The code is logged only as a mask.
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cArming + armingMode + SOLNOTECAppConstants.cCode + (string.IsNullOrEmpty(_armingModeRestore) ? string.Empty : "****"));
+			var ass = inDevice().Capabilities.securitySystem;
+			var pin = string.IsNullOrEmpty(_armingModeRestore) ? null : _armingModeRestore;
+			if (ass == null)
+			{
+				return;
+			}
+			try
+			{
+				// Standard labels are mapped to an operation. Any other selection is sent as a
+				// custom mode name. A missing handler is only logged, and the pending request is
+				// left for the timer to resolve.
+				if (armingMode == cDisarmed || armingMode == cAway || armingMode == cStay)
+				{
+					var opr = armingMode == cDisarmed ? SOLNOTECSecuritySystemArmingOperation.Disarm : operationGet(armingMode == cAway ? _away : _stay);
+					if (ass.onSetArmingMode == null)
+					{
+						onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cArmingOperationNull, SOLNOTECAppConstants.cPage, inDevice().Name, opr));
+						return;
+					}
+					ass.onSetArmingMode(opr, pin);
+					return;
+				}
+				if (ass.onSetCustomArmingMode == null)
+				{
+					onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cArming + armingMode + SOLNOTECAppConstants.cArmingModeNull);
+					return;
+				}
+				ass.onSetCustomArmingMode(armingMode, pin);
+			}
+			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cArming + armingMode, ex); }
+		}
+
+		/// <summary>
+		/// The current mode is read before taking the lock. Any earlier timer is disposed, so only
+		/// the latest selection is tracked. Recording the panel's mode at selection time lets
+		/// pendingOk tell "not changed yet" apart from "changed to something else".
+		/// </summary>
+		private void armingModePendingSet(string value)
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cDropModeChange + value);
+			var cur = armingModeCurrent();
+			lock (_lockUI)
+			{
+				_armingModePendingTimer?.Dispose();
+				_armingModePending = value;
+				_armingModePendingVerified = cur;
+				_armingModePendingChangedAt = DateTime.UtcNow;
+				_armingModePendingTimer = new SOLNOTECTimer(pendingTimerElapsed, 15.0, false);
+			}
+		}
+
+		/// <summary>
+		/// Returns if nothing is pending. While exit delay is active and the request is younger
+		/// than 600 seconds, the timer is restarted and the request stays pending, so a panel that
+		/// is still counting down is not taken as refusing. Otherwise the pending request is
+		/// cleared, and if the panel reports a known mode different from the request, the drop-down
+		/// is set back to it. For example, Armed Away chosen while the panel stays Disarmed after
+		/// exit delay ends makes the drop-down show Disarmed again.
+		/// </summary>
+		private void pendingTimerElapsed()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPendingExpiration);
+			try
+			{
+				var ass = inDevice().Capabilities.securitySystem;
+				var exitDelayActive = ass != null && ass.hasIsExitDelayActive && ass.isExitDelayActive;
+				var cur = inDevice().isAvailable ? armingModeCurrent() : string.Empty;
+				string pend;
+				lock (_lockUI)
+				{
+					pend = _armingModePending;
+					if (pend == null)
+					{
+						return;
+					}
+					if (exitDelayActive)
+					{
+						var age = (DateTime.UtcNow - _armingModePendingChangedAt).TotalSeconds;
+						if (age < 600.0)
+						{
+							_armingModePendingTimer?.Dispose();
+							_armingModePendingTimer = new SOLNOTECTimer(pendingTimerElapsed, 15.0, false);
+							return;
+						}
+					}
+					_armingModePending = null;
+					_armingModePendingTimer?.Dispose();
+					_armingModePendingTimer = null;
+				}
+				onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + string.Format(SOLNOTECAppConstants.cDropPendingResult, pend, cur));
+				if (inOwner().Base._hasError || !inOwner().isLicensed)
+				{
+					return;
+				}
+				// An empty mode, meaning unavailable or unknown, leaves the drop-down unchanged.
+				if (cur.Length > 0 && cur != pend)
+				{
+					_dropModes.showValue(cur);
+				}
+			}
+			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPendingExpiration, ex); }
+		}
+
+		/// <summary>
+		/// Decides whether update may write the reported mode into the drop-down. It returns false
+		/// only while a request is pending, the report differs from it, and the report still equals
+		/// the mode at selection time. Any other report ends the pending state. For example, with
+		/// Armed Away pending and Disarmed recorded: Disarmed gives false, while Armed Away or
+		/// Armed Stay gives true and clears the request.
+		/// </summary>
+		private bool pendingOk(string cur)
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPendingOkEval + cur);
+			lock (_lockUI)
+			{
+				if (_armingModePending == null)
+				{
+					return true;
+				}
+				if (_armingModePending != cur && _armingModePendingVerified == cur)
+				{
+					return false;
+				}
+				_armingModePending = null;
+				_armingModePendingTimer?.Dispose();
+				_armingModePendingTimer = null;
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// The list is built outside the lock. Nothing happens until establishProperties has run or
+		/// when the list is unchanged. SequenceEqual also counts a reordering as a change. The
+		/// definition-changed event is raised after the lock is released.
+		/// </summary>
+		private void updateAvailableModes()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cUpdateAvailableModes);
+			var arr = availableModesBuild();
+			lock (_lockUI)
+			{
+				if (!_availableModesReady || arr.SequenceEqual(_availableModes))
+				{
+					return;
+				}
+				onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cUpdateAvailableSetUI, SOLNOTECAppConstants.cPage, inDevice().Name, arr.Count));
+				_availableModes = arr;
+				_dropModes.updateAvailable(_availableModes);
+				if (_onValueChangedReady)
+				{
+					_dropModes.establishEvents();
+				}
+			}
+			inOwner().Entity.RaiseDefinitionChangedEvent();
+		}
+
+		/// <summary>
+		/// True when any of the general, burglar, fire, medical or tamper alarms is both reported
+		/// and set.
+		/// </summary>
+		private bool isAlarmActive()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetAlarmActive);
+			var ass = inDevice().Capabilities.securitySystem;
+			if (ass == null)
+			{
+				return false;
+			}
+			return (ass.hasIsAlarmActive && ass.isAlarmActive) || (ass.hasIsBurglarAlarmActive && ass.isBurglarAlarmActive) || (ass.hasIsFireAlarmActive && ass.isFireAlarmActive) || (ass.hasIsMedicalAlarmActive && ass.isMedicalAlarmActive) || (ass.hasIsTamperAlarmActive && ass.isTamperAlarmActive);
+		}
+
+		/// <summary>
+		/// Checks in priority order: unavailable, any alarm, entry delay, exit delay, known mode,
+		/// then iconOpen. In the known-mode case it returns the mode label itself, which also
+		/// becomes the State text line.
+		/// </summary>
+		private string iconState()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetState);
+			var ass = inDevice().Capabilities.securitySystem;
+			if (!inDevice().isAvailable)
+			{
+				return SOLNOTECAttributes.iconFalse;
+			}
+			if (isAlarmActive())
+			{
+				return SOLNOTECLibraryIcons.Alarm10;
+			}
+			if (ass != null && ass.hasIsEntryDelayActive && ass.isEntryDelayActive)
+			{
+				return SOLNOTECLibraryIcons.EntryDelay_10;
+			}
+			if (ass != null && ass.hasIsExitDelayActive && ass.isExitDelayActive)
+			{
+				return SOLNOTECLibraryIcons.ExitDelay;
+			}
+			var cur = armingModeCurrent();
+			if (cur.Length > 0)
+			{
+				return cur;
+			}
+			return SOLNOTECAttributes.iconOpen;
+		}
+
+		public void handleInitialization()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cHandleInitialization);
+			update();
+		}
+
+		/// <summary>
+		/// Shows the full page when enabled and an empty page when disabled. Content and title are
+		/// set in one batched update, then the icons follow.
+		/// </summary>
+		public void enableDisableUI(bool state)
+		{
+			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cEnableDisableUI, SOLNOTECAppConstants.cPage, inDevice().Name, state));
+			var cnt = state ? uiPageLink() : uiPageDisabled();
+			var tiu = state ? string.Empty : SOLNOTECAppConstants.cDisabled;
+			using (inOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
+			{
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueContent]).Value = cnt;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueTitle]).Value = tiu;
+			}
+			updateAttributes(state);
+		}
+
+		private string uiPageLink()
+		{
+			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cPageUILink, SOLNOTECAppConstants.cPage, inDevice().Name, inSettings().hasHome, inSettings().hasRoom, inSettings().hasTileOnly, inSettings().hasPin));
+			// A null _pinCode adds nothing to the concatenation, so the page simply has no pin
+			// section.
+			return CPLLCSDKUIX.uiHeader(inSettings().hasHome, inSettings().hasRoom, false, inSettings().hasTileOnly, inSettings().hasPin) + CPLLCSDKUIX.uiPageBegin(SOLNOTECAppConstants.PAGE_ID, true) + _pinCode?.createUI(15) + CPLLCSDKUIX.uiControlGroupBegin(SOLNOTECAppConstants.uiSecurity, 12) + CPLLCSDKUIX.uiButtonGroupBegin(15) + _dropModes.createUI(18) + CPLLCSDKUIX.uiButtonGroupEnd(15) + CPLLCSDKUIX.uiControlGroupEnd(12) + _textList.createUI(12) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
+		}
+
+		private string uiPageDisabled()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetUIHtmlDisabled);
+			return CPLLCSDKUIX.uiHeader(inSettings().hasHome, inSettings().hasRoom) + CPLLCSDKUIX.uiPageBegin(SOLNOTECAppConstants.PAGE_ID, true) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
+		}
+
+		/// <summary>
+		/// The quick values use iconFalse when the page is disabled, and iconState otherwise. The
+		/// main icon shows the open icon when the device is unavailable, the alarm icon during an
+		/// alarm, the open icon when Disarmed, and the close icon for every other mode, including
+		/// an unknown one.
+		/// </summary>
+		private void updateAttributes(bool state)
+		{
+			var ico = state ? iconState() : SOLNOTECAttributes.iconFalse;
+			var ico1 = !inDevice().isAvailable ? inSettings().iconOpen : isAlarmActive() ? SOLNOTECLibraryIcons.Alarm10 : armingModeCurrent() == cDisarmed ? inSettings().iconOpen : inSettings().iconClose;
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cUpdateAttributes + ico + SOLNOTECAppConstants.cIcon + ico1);
+			using (inOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
+			{
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECInterface.ipValueIcon]).Value = ico1;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueTitle1]).Value = inSettings().uiTitle;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueQuick]).Value = ico;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueQuickDouble]).Value = ico;
+			}
+		}
+
+		/// <summary>
+		/// Skipped during an error, during initialization or when unlicensed. The mode list is
+		/// refreshed first so the drop-down already offers a mode before it is selected. The
+		/// drop-down is set only when the device is available, the mode is known and pendingOk
+		/// allows it. The alarm event comes last.
+		/// </summary>
+		public void update()
+		{
+			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cPageUIUpdate, SOLNOTECAppConstants.cPage, inDevice().Name, inDevice().isAvailable));
+			if (inOwner().Base._hasError || inOwner().initializing || !inOwner().isLicensed)
+			{
+				return;
+			}
+			try
+			{
+				updateAvailableModes();
+				var ava = inDevice().isAvailable;
+				using (inOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
+				{
+					((SOLNOTECProperty<bool>)inOwner().Properties[SOLNOTECAttributes.atValueAvailable]).Value = ava;
+					var arm = armingModeCurrent();
+					if (ava && arm.Length > 0 && pendingOk(arm))
+					{
+						_dropModes.setValue(arm);
+					}
+					_dropModes.updateUI(true, ava);
+					_textList.setLines(uiTextLines());
+				}
+				updateAttributes(_enableDisable?.State ?? true);
+				changeEventUpdate();
+			}
+			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetUIHtml, ex); }
+		}
+
+		/// <summary>
+		/// The State line is always first. The detail lines appear only when the capability exists
+		/// and the device is available. The manufacturer and model line is added when the combined,
+		/// trimmed text is not empty.
+		/// </summary>
+		private System.Collections.Generic.List<string> uiTextLines()
+		{
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cUpdateText);
+			var r = new System.Collections.Generic.List<string>();
+			var ass = inDevice().Capabilities.securitySystem;
+			r.Add(SOLNOTECAppConstants.cState + iconState());
+			if (ass != null && inDevice().isAvailable)
+			{
+				if (ass.hasIsReady)
+				{
+					r.Add(ass.isReady ? SOLNOTECAppConstants.cReady : SOLNOTECAppConstants.cNotReady);
+				}
+				if (ass.hasIsBurglarAlarmActive && ass.isBurglarAlarmActive)
+				{
+					r.Add(SOLNOTECAppConstants.cAlarmActiveBurglar);
+				}
+				if (ass.hasIsFireAlarmActive && ass.isFireAlarmActive)
+				{
+					r.Add(SOLNOTECAppConstants.cAlarmActiveFire);
+				}
+				if (ass.hasIsMedicalAlarmActive && ass.isMedicalAlarmActive)
+				{
+					r.Add(SOLNOTECAppConstants.cAlarmActiveMedical);
+				}
+				if (ass.hasIsTamperAlarmActive && ass.isTamperAlarmActive)
+				{
+					r.Add(SOLNOTECAppConstants.cAlarmActiveTamper);
+				}
+				if (ass.hasIsPowerFailure && ass.isPowerFailure)
+				{
+					r.Add(SOLNOTECAppConstants.cPowerFailure);
+				}
+				if (ass.hasIsTelcoFailure && ass.isTelcoFailure)
+				{
+					r.Add(SOLNOTECAppConstants.cTelcoFailure);
+				}
+				r.AddRange(uiTextHealth());
+			}
+			var man = (inDevice().Manufacturer + SOLNOTECAppConstants.cUIModelComa + inDevice().Model).Trim();
+			if (man.Length > 0)
+			{
+				r.Add(man);
+			}
+			return r;
+		}
+
+		private void changeEventUpdate()
+		{
+			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cPageCompChanged, SOLNOTECAppConstants.cPage, inDevice().Name, inDevice().isAvailable));
+			// No alarm update while the page is disabled or the device is unavailable.
+			// _changeEvent is null when events are off.
+			if (!(_enableDisable?.State ?? true) || !inDevice().isAvailable)
+			{
+				return;
+			}
+			_changeEvent?.Update(isAlarmActive());
+		}
+	}
+}
+
+#endregion
