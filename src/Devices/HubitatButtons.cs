@@ -23,6 +23,7 @@ namespace SOLNOTEC.Devices {
         int _pressIndex = -1;
 
         public Action<HubitatButtons,int> onPressed;
+        public const string capability = "PushableButton";
 
         public HubitatButtons(SOLNOTECHubitat owner, HubitatState state) {
             this.Owner = owner;

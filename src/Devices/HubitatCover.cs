@@ -13,6 +13,12 @@ namespace SOLNOTEC.Devices {
     public class HubitatCover: SOLNOTEC.BaseClass.SOLNOTECCoverDevice, IHubitatDevice {
         SOLNOTECHubitat _owner;
         HubitatState _state;
+        /// <summary>
+        /// Hub capabilities that make a device a cover: a window shade, a garage door or another door.
+        /// </summary>
+        public const string windowShade = "WindowShade";
+        public const string doorShade = "GarageDoorControl";
+        public const string gate = "DoorControl";
 
         public HubitatCover(SOLNOTECHubitat owner, HubitatState state) {
             this.Owner = owner;

@@ -16,6 +16,7 @@ namespace SOLNOTEC.Devices {
         HubitatState _state;
         readonly List<string> _speeds = new List<string>();
         public const string cAuto = "Auto";
+        public const string capability = "ThermostatFanMode";
         public static readonly string[] Order = new string[]{ "low","medium","high","turbo","auto" };
 
         public HubitatFan(SOLNOTECHubitat owner, HubitatState state) {

@@ -18,6 +18,8 @@ namespace SOLNOTEC.Devices {
         double lastOnIntensity = 1.0;
         public const int defaultWarm = 2000;
         public const int defaultCool = 6500;
+        public const string dimmable = "SwitchLevel";
+        public const string primaryCapability = "Light";
 
         public HubitatLight(SOLNOTECHubitat owner, HubitatState state) {
             this.Owner = owner;

@@ -21,6 +21,10 @@ namespace SOLNOTEC.Devices {
         /// which establish also sets from state.Id.
         /// </summary>
         public const string cSuffix = "-readings";
+        /// <summary>
+        /// The kind of a state that is no binary sensor.
+        /// </summary>
+        public const HubitatMeasureKind outside = HubitatMeasureKind.none;
 
         public HubitatMeasure(SOLNOTECHubitat owner, HubitatState state, IHubitatDevice of = null) {
             this.Owner = owner;

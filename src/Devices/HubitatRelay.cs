@@ -21,6 +21,11 @@ namespace SOLNOTEC.Devices
         SOLNOTECRelayDevice,
         IHubitatDevice
     {
+        /// <summary>
+        /// The hub capability of a plain switch, a siren or a relay.
+        /// </summary>
+        public const string primaryCapability = "RelaySwitch";
+
         private SOLNOTECHubitat bum;
 
         public string DeviceId

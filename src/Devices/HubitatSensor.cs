@@ -107,7 +107,7 @@ namespace SOLNOTEC.Devices
             kindOffText = kind[4];
             // A battery level is reported only for devices that are not measuring devices.
             hasBatteryLevel = state.has("battery") &&
-                !HubitatMeasure.measures(state);
+                !HubitatMeasure.measures(state, false);
             update();
         }
 

@@ -64,7 +64,7 @@ namespace SOLNOTEC.Devices
             {
                 return null;
             }
-            string identifier = requiredString(o["\u0069\u0044"]);
+            string identifier = requiredString(o["\u0069\u0064"]);
             if (String.IsNullOrEmpty(identifier))
             {
                 return null;

@@ -8,6 +8,7 @@
  * are shared between timer callbacks and UI-driven calls under _lockUI.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.SDK.EntityModel;
@@ -678,6 +679,24 @@ namespace SOLNOTEC.SDK.EntityModel
 			if (man.Length > 0)
 			{
 				r.Add(man);
+			}
+			return r;
+		}
+
+		/// <summary>
+		/// A line for each delay that is running, exit delay first.
+		/// </summary>
+		private List<string> uiTextHealth()
+		{
+			var r = new List<string>();
+			var ass = inDevice().Capabilities.securitySystem;
+			if (ass.hasIsExitDelayActive && ass.isExitDelayActive)
+			{
+				r.Add("Exit Delay");
+			}
+			if (ass.hasIsEntryDelayActive && ass.isEntryDelayActive)
+			{
+				r.Add("Entry Delay");
 			}
 			return r;
 		}

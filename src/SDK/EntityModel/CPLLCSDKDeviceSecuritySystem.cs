@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 
 using BaseClass.EntityModel;
+using ArmingMode = BaseClass.EntityModel.SOLNOTECSecuritySystemArmingMode;
 
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK.EntityModel;

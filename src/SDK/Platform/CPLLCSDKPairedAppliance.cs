@@ -38,6 +38,14 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         public Action<CPLLCSDKPairedAppliance>? onApplied;                  // platform defined action on applied
 
+        public CPLLCSDKPairedAppliance(CPLLCSDKPlatform platform, BaseClass.SOLNOTECApplianceDevice appliance, bool testing)
+            : base(platform, appliance, testing, "Appliance")
+        {
+            _UIConvert(appliance.Model, out string categoryId, out string iconId);
+            UxCategory = categoryId;
+            _DEVICE(appliance);
+            _APPLIANCE(new CPLLCSDKDeviceAppliance(this, appliance, categoryId, iconId)); }
+
         private BaseClass.SOLNOTECApplianceDevice? _DEVICE()             // SOLNOTEC Device
         {
             return Rel_Device; }

@@ -41,6 +41,14 @@ namespace SOLNOTEC.SDK.Platform
         private readonly List<string[]> liveTexts = new();
         public Action<CPLLCSDKPairedBinarySensor>? onApplied;             // platform defined action on applied
 
+        public CPLLCSDKPairedBinarySensor(CPLLCSDKPlatform platform, BaseClass.SOLNOTECRelayDevice sensor, bool testing, string? textOn, string? textOff)
+            : base(platform, sensor, testing, platform.useNativeSensors ? "Sensor" : cExtension)
+        {
+            _DEVICE(sensor);
+            _SENSOR(new CPLLCSDKDeviceRelay(this, sensor, textOn, textOff));
+            liveTexts.Add(new[] { "On Text", "textOn", textOn ?? "On" });
+            liveTexts.Add(new[] { "Off Text", "textOff", textOff ?? "Off" }); }
+
         private BaseClass.SOLNOTECRelayDevice? _DEVICE()             // SOLNOTEC Device
         {
             return Rel_Device; }

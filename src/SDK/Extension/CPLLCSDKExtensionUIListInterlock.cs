@@ -1,0 +1,22 @@
+/*
+ * A button list with one selected entry at a time: Current is the selected name, shown as the
+ * property item + ".current"; selecting a name not in the list clears it.
+ */
+namespace SOLNOTEC.SDK.Extension
+{
+    public class CPLLCSDKExtensionUIListInterlock : CPLLCSDKExtensionUIButtonList
+    {
+        public CPLLCSDKExtensionUIListInterlock(ICPLLCOwner panel, string coverType, int order, string item, int number) : base(panel, coverType, order, item, number)
+        {
+        }
+
+        /// <summary>The selected entry's name, null when none.</summary>
+        public string? Current { get; private set; }
+
+        public void setMode(string mode)
+        {
+            Current = names.Contains(mode) ? mode : null;
+            owner.Base.show(item + ".current", Current ?? string.Empty);
+        }
+    }
+}
