@@ -28,6 +28,8 @@ namespace Tests
             Platform = new Platform(new DriverControllerCreationArgs { Id = "test" }, new DriverImplementationResources());
             Platform.isLicensed = licensed;
             Errors = Apply(DataDrivenConfigurationController.ApplyConfigurationAction.NewDevice, settings);
+            // Changes made at the hub reach the driver once its event socket is open.
+            if (Errors == null) Until(() => Hub.Sockets > 0);
         }
 
         public ConfigurationItemErrors? Errors { get; }

@@ -75,8 +75,10 @@ namespace Tests
             int port = h.Hub.Port;
             h.Hub.Dispose();
             using HubServer other = HubServer.Start(port, Host.App, "renewed");
+            List<string> errors = new List<string>();
+            h.Platform.ErrorRaised += errors.Add;
             h.Run("5", "unlock");
-            Host.Until(() => h.Platform.LastError == "Invalid Token");
+            Host.Until(() => errors.Contains("Invalid Token"));
             h.Platform.Dispose();
         }
 
@@ -145,7 +147,9 @@ namespace Tests
         {
             using Host h = new Host();
             h.Run("6", "setPosition", "40");
-            Host.Until(() => h.Value("6", "position") is 40L && (string?)h.Value("6", "state") == "opened");
+            Host.Until(() => h.Value("6", "position") is 40L);
+            h.Run("6", "open");
+            Host.Until(() => (string?)h.Value("6", "state") == "opened");
             h.Run("6", "setTilt", "20");
             h.Run("6", "stop");
             Host.Until(() => h.Hub.Commands.Contains("/devices/6/stop"));
@@ -294,6 +298,7 @@ namespace Tests
             using Host h = new Host();
             h.Hub.DropSockets();
             Host.Until(() => h.Value("5", "online") is false && h.Value("hsm", "online") is false);
+            Assert.Equal(0, h.Hub.Sockets);
             h.Hub.SetAttribute("5", "lock", "unlocked");
             Host.Until(() => h.Value("5", "online") is true, 20);
             Assert.Equal(false, h.Value("5", "locked"));

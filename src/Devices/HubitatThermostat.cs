@@ -223,7 +223,7 @@ namespace SOLNOTEC.Devices
             string target;
             if (modes.TryGetValue(mode ?? string.Empty, out target))
             {
-                Owner.command(this, "s\u0065\u0074\u0054\u0068\u0065\u0072\u006d\u006f\u0073\u0074\u004d\u006f\u0064\u0065", target);
+                Owner.command(this, "s\u0065\u0074\u0054\u0068\u0065\u0072\u006d\u006f\u0073\u0074\u0061\u0074\u004d\u006f\u0064\u0065", target);
             }
         }
 
@@ -239,7 +239,7 @@ namespace SOLNOTEC.Devices
             string target;
             if (fanModes.TryGetValue(command ?? string.Empty, out target))
             {
-                Owner.command(this, "s\u0065\u0074\u0054\u0068\u0065\u0072\u006d\u006f\u0073\u0074\u0046\u0061\u006e\u004d\u006f\u0064\u0065", target);
+                Owner.command(this, "s\u0065\u0074\u0054\u0068\u0065\u0072\u006d\u006f\u0073\u0074\u0061\u0074\u0046\u0061\u006e\u004d\u006f\u0064\u0065", target);
             }
         }
 

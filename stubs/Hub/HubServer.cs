@@ -96,6 +96,11 @@ namespace HubStandIn
             return h;
         }
 
+        /// <summary>
+        /// How many event sockets are open.
+        /// </summary>
+        public int Sockets { get { lock (sync) return clients.Count; } }
+
         public void Dispose()
         {
             DropSockets();
@@ -155,10 +160,11 @@ namespace HubStandIn
                 l = clients.ToList();
                 clients.Clear();
             }
+            // A socket whose request is already ending may throw while aborting; it is gone anyway.
             foreach (Client c in l)
             {
-                c.ws.Abort();
-                c.ctx.Abort();
+                try { c.ws.Abort(); c.ctx.Abort(); }
+                catch (Exception) { }
             }
         }
 

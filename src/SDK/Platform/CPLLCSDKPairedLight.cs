@@ -20,7 +20,12 @@ namespace SOLNOTEC.SDK.Platform
         public override void Link()
         {
             act("on", "On", _ => light.setOn());
-            act("off", "Off", _ => light.setOff());
+            // "1.5" turns off over 1.5 seconds.
+            act("off", "Off", v =>
+            {
+                light.TT = (long)Math.Round(numbers(v)[0] * light.TTunitMs);
+                light.setOff();
+            });
             // "30,1.5" sets 30 percent over 1.5 seconds.
             act("setLevel", "Set Level", v =>
             {
