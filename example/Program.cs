@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
@@ -25,18 +26,19 @@ namespace Example
             apply(platform, DataDrivenConfigurationController.ApplyConfigurationAction.NewDevice, args);
             HashSet<CPLLCSDKPlatformExtension> watched = new HashSet<CPLLCSDKPlatformExtension>();
             list(platform, watched);
-            System.Console.WriteLine("type: <device id> <action> [value] | list | connect id=value ... | quit");
+            System.Console.WriteLine("type: <device id> <action> [value] (quote an action with spaces) | list | connect id=value ... | quit");
             string? line;
             while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit")
             {
-                string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                // A quoted action name may hold spaces: hsm "Arming Mode" Armed Away.
+                string[] words = Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
                 if (words.Length == 0) continue;
                 if (words[0] == "list") { list(platform, watched); continue; }
                 if (words[0] == "connect") { apply(platform, DataDrivenConfigurationController.ApplyConfigurationAction.UpdateChanges, line.Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray()); list(platform, watched); continue; }
                 CPLLCSDKPlatformExtension? device = devices(platform).FirstOrDefault(d => d.Device.ID == words[0]);
                 if (device == null || words.Length < 2) { System.Console.WriteLine($"no device {words[0]}, or no action"); continue; }
                 Dictionary<string, DriverEntityValue> parameters = new Dictionary<string, DriverEntityValue>();
-                if (words.Length > 2) parameters[CPLLCSDKPlatformExtension.cValue] = words[2];
+                if (words.Length > 2) parameters[CPLLCSDKPlatformExtension.cValue] = string.Join(" ", words.Skip(2));
                 if (!device.ExecuteAction(words[1], parameters))
                     System.Console.WriteLine($"{device.Name} has no action {words[1]}; it has: {string.Join(", ", device.Actions.Keys)}");
             }

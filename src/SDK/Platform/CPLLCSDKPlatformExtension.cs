@@ -186,8 +186,12 @@ namespace SOLNOTEC.SDK.Platform
         {
             try
             {
-                show("online", Device.isAvailable);
-                Update();
+                // The host gets the changes of one update as one change.
+                using (PropertyChangeTracker.StartBatchedUpdate())
+                {
+                    show("online", Device.isAvailable);
+                    Update();
+                }
                 onUpdate();
             }
             catch (Exception e) { onException(nameof(refresh), e); }
