@@ -28,8 +28,14 @@ namespace Tests
             Platform = new Platform(new DriverControllerCreationArgs { Id = "test" }, new DriverImplementationResources());
             Platform.isLicensed = licensed;
             Errors = Apply(DataDrivenConfigurationController.ApplyConfigurationAction.NewDevice, settings);
-            // Changes made at the hub reach the driver once its event socket is open.
-            if (Errors == null) Until(() => Hub.Sockets > 0);
+            // Changes made at the hub reach the driver once its event socket is open and the states
+            // were read again; an event seen after that proves both.
+            if (Errors != null) return;
+            Until(() => Hub.Sockets > 0);
+            Hub.SetAttribute("5", "lock", "unlocked");
+            Until(() => Value("5", "locked") is false);
+            Hub.SetAttribute("5", "lock", "locked");
+            Until(() => Value("5", "locked") is true);
         }
 
         public ConfigurationItemErrors? Errors { get; }
