@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Net;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using SOLNOTEC.SDK.Platform;
 
@@ -16,14 +15,12 @@ namespace SOLNOTEC.SDK.Extension
     {
         protected readonly ICPLLCOwner owner;
         protected readonly string item;
-        private readonly string coverType;
         /// <summary>The button names; replaced whole, never changed in place.</summary>
         protected List<string> names = new List<string>();
 
         public CPLLCSDKExtensionUIButtonList(ICPLLCOwner panel, string coverType, int order, string item, int number)
         {
             owner = panel;
-            this.coverType = coverType;
             this.item = item;
         }
 
@@ -51,11 +48,5 @@ namespace SOLNOTEC.SDK.Extension
         /// Tells the host the button at index was pressed.
         /// </summary>
         public void pressed(int index) => owner.Entity.RaiseEvent(item + ".pressed", index.ToString(CultureInfo.InvariantCulture));
-
-        public string createUI(int indent)
-        {
-            string id = WebUtility.HtmlEncode(item);
-            return $"{new string(' ', Math.Max(0, indent))}<buttonList type=\"{WebUtility.HtmlEncode(coverType)}\" items=\"{id}.items\" action=\"{id}.press\" />\n";
-        }
     }
 }
