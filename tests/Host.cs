@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
@@ -48,6 +50,18 @@ namespace Tests
             Dictionary<string, DriverEntityValue?> values = new Dictionary<string, DriverEntityValue?>();
             foreach (var s in settings) values[s.id] = s.value;
             return platform.ConfigurationController!.ApplyConfiguration(action, "Connect", values);
+        }
+
+        /// <summary>
+        /// A loopback port nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
 
         public CPLLCSDKPlatformExtension Device(string id) => Platform.PairedDevices.OfType<CPLLCSDKPlatformExtension>().Single(d => d.Device.ID == id);

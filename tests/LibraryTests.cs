@@ -26,7 +26,7 @@ namespace Tests
             Assert.True(hubitat.checkLogin(address, Host.App, Host.Token));
             Assert.False(hubitat.checkLogin(address, Host.App, "wrong"));
             Assert.False(hubitat.checkLogin(address, "8", Host.Token));
-            Assert.Null(hubitat.checkLogin($"127.0.0.1:{PlatformTests.ClosedPort()}", Host.App, Host.Token));
+            Assert.Null(hubitat.checkLogin($"127.0.0.1:{Host.FreePort()}", Host.App, Host.Token));
         }
 
         [Fact]

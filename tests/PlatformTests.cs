@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using HubStandIn;
@@ -15,15 +13,6 @@ namespace Tests
 {
     public class PlatformTests
     {
-        public static int ClosedPort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         private static string? Error(ConfigurationItemErrors? errors, string id) => errors != null && errors.Errors.TryGetValue(id, out string? m) ? m : null;
 
         [Fact]
@@ -43,7 +32,7 @@ namespace Tests
             Assert.Equal("Invalid Token", Error(h.Apply(UpdateChanges, ("token", "wrong")), "token"));
             Assert.Equal("Not Found", Error(h.Apply(UpdateChanges, ("makerId", "8")), "makerId"));
             Assert.Equal("Invalid Maker API ID", Error(h.Apply(UpdateChanges, ("makerId", "")), "makerId"));
-            Assert.Equal("Invalid IP Address", Error(h.Apply(UpdateChanges, ("port", ClosedPort())), "host"));
+            Assert.Equal("Invalid IP Address", Error(h.Apply(UpdateChanges, ("port", Host.FreePort())), "host"));
             Assert.Null(h.Apply(UpdateChanges));
             Host.Until(() => h.Value("5", "online") is true);
         }
@@ -52,7 +41,7 @@ namespace Tests
         public void ConnectToNoAnswerWaitsWhenAskedTo()
         {
             using Platform p = new Platform(new Crestron.DeviceDrivers.SDK.DriverControllerCreationArgs(), new Crestron.DeviceDrivers.SDK.DriverImplementationResources());
-            Assert.Null(Host.Configure(p, NewDevice, ("host", "127.0.0.1"), ("port", ClosedPort()), ("makerId", "7"), ("token", "secret")));
+            Assert.Null(Host.Configure(p, NewDevice, ("host", "127.0.0.1"), ("port", Host.FreePort()), ("makerId", "7"), ("token", "secret")));
             Assert.Contains("retrying", p.LastError);
         }
 

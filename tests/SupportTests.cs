@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -18,21 +17,12 @@ namespace Tests
 {
     public class SupportTests
     {
-        private static int freePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Serves every request with handle until disposed.
         /// </summary>
         private static HttpListener serve(out int port, Func<HttpListenerContext, Task> handle)
         {
-            port = freePort();
+            port = Host.FreePort();
             HttpListener l = new HttpListener();
             l.Prefixes.Add($"http://127.0.0.1:{port}/");
             l.Start();
@@ -75,7 +65,7 @@ namespace Tests
             }
             using (SOLNOTECHttp h = new SOLNOTECHttp(false, true))
             {
-                h.Link($"http://127.0.0.1:{freePort()}/", 5, "application/json");
+                h.Link($"http://127.0.0.1:{Host.FreePort()}/", 5, "application/json");
                 Assert.Equal(string.Empty, h.getString("/x", 2));
                 Assert.False(h.Answered || h.Succeeded);
                 Assert.Equal(0, h.Status);

@@ -140,21 +140,17 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// A temperature of the device in the scale the platform shows; e.g. 68 F is 20 C.
         /// </summary>
-        protected double shown(double value, bool deviceCelsius)
-        {
-            bool celsius = platform.showCelsius(deviceCelsius);
-            if (celsius == deviceCelsius) return value;
-            return Math.Round(celsius ? (value - 32) * 5 / 9 : value * 9 / 5 + 32, 1);
-        }
+        protected double shown(double value, bool deviceCelsius) => convert(value, deviceCelsius, platform.showCelsius(deviceCelsius));
 
         /// <summary>
         /// A temperature in the scale the platform shows, in the device's scale.
         /// </summary>
-        protected double toDevice(double value, bool deviceCelsius)
+        protected double toDevice(double value, bool deviceCelsius) => convert(value, platform.showCelsius(deviceCelsius), deviceCelsius);
+
+        private static double convert(double value, bool fromCelsius, bool toCelsius)
         {
-            bool celsius = platform.showCelsius(deviceCelsius);
-            if (celsius == deviceCelsius) return value;
-            return Math.Round(deviceCelsius ? (value - 32) * 5 / 9 : value * 9 / 5 + 32, 1);
+            if (fromCelsius == toCelsius) return value;
+            return Math.Round(toCelsius ? (value - 32) * 5 / 9 : value * 9 / 5 + 32, 1);
         }
 
         internal void start()
