@@ -136,9 +136,9 @@ namespace Tests
         {
             using Host h = new Host();
             h.Run("6", "setPosition", "40");
-            Host.Until(() => h.Value("6", "position") is 40L);
+            Host.Until(() => h.Value("6", "position") is 40L && (string?)h.Value("6", "state") == "opened");
             h.Run("6", "open");
-            Host.Until(() => (string?)h.Value("6", "state") == "opened");
+            Host.Until(() => h.Value("6", "position") is 100L && (string?)h.Value("6", "state") == "opened");
             h.Run("6", "setTilt", "20");
             h.Run("6", "stop");
             Host.Until(() => h.Hub.Commands.Contains("/devices/6/stop"));
@@ -278,7 +278,9 @@ namespace Tests
             Host.Until(() => h.Value("2", "on") is true && h.Value("3", "on") is true && h.Value("4", "on") is true);
             Assert.Equal(("siren", "open"), (h.Hub.Attribute("3", "sound"), h.Hub.Attribute("4", "valve")));
             h.Run("3", "off");
-            Host.Until(() => h.Value("3", "on") is false);
+            h.Run("4", "off");
+            Host.Until(() => h.Value("3", "on") is false && h.Value("4", "on") is false);
+            Assert.Equal("closed", h.Hub.Attribute("4", "valve"));
         }
 
         [Fact]

@@ -66,7 +66,7 @@ namespace SOLNOTEC.Devices {
                 switch(State.get(bGarage ? "door" : "windowShade")) {
                     case "open": state = BaseClass.SOLNOTECMoveState.opened; break;
                     // A partly open shade still counts as opened.
-                    case "open_partially": state = BaseClass.SOLNOTECMoveState.opened; break;
+                    case "partially open": state = BaseClass.SOLNOTECMoveState.opened; break;
                     case "opening": state = BaseClass.SOLNOTECMoveState.opening; break;
                     case "closed": state = BaseClass.SOLNOTECMoveState.closed; break;
                     case "closing": state = BaseClass.SOLNOTECMoveState.closing; break;

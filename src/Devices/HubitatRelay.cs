@@ -210,7 +210,7 @@ namespace SOLNOTEC.Devices
                 Owner.command
                 (
                     this,
-                    isValve ? "closed" : "off"
+                    isValve ? "close" : "off"
                 );
         }
     }
