@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using HubStandIn;
 using SOLNOTEC.SDK.Hubitat.Platform;
@@ -20,9 +21,15 @@ namespace Tests
         {
             using Host h = new Host();
             Assert.Null(h.Errors);
-            Assert.Equal(20, h.Platform.PairedDevices.Count);
+            Assert.Equal(22, h.Platform.PairedDevices.Count);
             Assert.Equal("Kitchen Bulb", h.Device("1").Name);
             Assert.Equal(true, h.Value("1", "online"));
+
+            // The hub's own scale is read at the link.
+            using HubServer celsius = HubServer.Start(0, Host.App, Host.Token, null, "C");
+            using Platform p = new Platform(new DriverControllerCreationArgs { Id = "celsius" }, new DriverImplementationResources());
+            Assert.Null(Host.Configure(p, NewDevice, ("host", "127.0.0.1"), ("port", celsius.Port), ("makerId", Host.App), ("token", Host.Token)));
+            Assert.Equal("C", Host.Value(p.PairedDevices.OfType<CPLLCSDKPlatformExtension>().Single(d => d.Device.ID == "9"), "scale"));
         }
 
         [Fact]
@@ -233,7 +240,7 @@ namespace Tests
             Assert.Equal(new object?[] { 40L, 300L, "1013", 600L, 20L }, new[] { "humidity", "lightLevel", "pressure", "carbonDioxide", "airQuality" }.Select(n => h.Value("16", n)));
             Assert.Equal(("Closed", 90L), (h.Value("11", "state"), h.Value("11", "battery")));
             Assert.Equal("Vacant", h.Value("12", "state"));
-            Assert.Equal("Dry", h.Value("13", "state"));
+            Assert.Equal(("Dry", false), (h.Value("13", "state"), h.Value("13", "active")));
             Assert.Equal(120.5, h.Value("15", "power"));
             Assert.Equal("Coffee Outlet (measurements)", h.Device("2-readings").Name);
             h.Hub.SetAttribute("11", "contact", "open");
@@ -249,6 +256,8 @@ namespace Tests
             CPLLCSDKPairedBinarySensor smoke = (CPLLCSDKPairedBinarySensor)h.Device("14");
             Assert.Equal(("Off", 87L), (h.Value("14", "state"), h.Value("14", "battery")));
             Assert.Empty(smoke.Actions);
+            Assert.Equal(true, h.Value("18", "on"));
+            Assert.Equal(("Contacts Closed", true), (h.Value("19", "state"), h.Value("19", "on")));
             string? changed = null;
             smoke.EventRaised += (e, id, text) => changed = text;
             h.Hub.SetAttribute("14", "smoke", "detected");

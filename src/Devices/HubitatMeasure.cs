@@ -127,10 +127,10 @@ namespace SOLNOTEC.Devices {
                 if(Of != null) isAvailable = isAvailable && Of.Device.isAvailable;
                 lastSeen = State.Date;
                 switch(Kind) {
-                    // The active values are a closed contact, active motion and, for water, dry.
+                    // The active values are a closed contact, active motion and, for water, wet.
                     case HubitatMeasureKind.contact: update("contact","closed"); break;
                     case HubitatMeasureKind.motion: update("motion","active"); break;
-                    case HubitatMeasureKind.water: update("water","dry"); break;
+                    case HubitatMeasureKind.water: update("water","wet"); break;
                     default: break;
                 }
                 double? number = State.getDouble("temperature");

@@ -29,7 +29,7 @@ namespace SOLNOTEC.Devices
             {
                 "sensor",
                 "contact",
-                "open",
+                "closed",
                 "Contacts Closed",
                 "Contacts Opened",
             },
@@ -56,7 +56,7 @@ namespace SOLNOTEC.Devices
             new[]
             {
                 "presence",
-                "fire", "detected",
+                "presence", "present",
                 null, null,
             },
             new[]

@@ -50,7 +50,7 @@ namespace SOLNOTEC.Devices
 
         public override string ToString()
         {
-            return Id + " " + DisplayName + " (" + Type;
+            return Id + " " + DisplayName + " (" + Type + ")";
         }
 
         /// <summary>

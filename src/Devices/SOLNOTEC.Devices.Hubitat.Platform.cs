@@ -361,7 +361,7 @@ onInvalidIP?.Invoke();
             onConsole?.Invoke("SOLNOTECHubitat.queryInfo()");
             try
             {
-                string body = c.getString("GetPlatformAttributes", 1);
+                string body = c.getString(uri("GetPlatformAttributes"), 1);
                 if (!c.Succeeded || string.IsNullOrEmpty(body)) return;
                 JObject o = JObject.Parse(body);
                 Name = o["productName"]?.ToString() ?? string.Empty;

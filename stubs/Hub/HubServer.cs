@@ -195,17 +195,15 @@ namespace HubStandIn
         private int answer(string[] s, string key, List<JObject> events, out string body)
         {
             body = "{}";
-            if (s.Length == 1 && s[0] == "GetPlatformAttributes")
-            {
-                body = new JObject { ["productName"] = "Hubitat Elevation", ["model"] = "C-8", ["version"] = "2.4.0.0", ["temperatureScale"] = scale }.ToString(Formatting.None);
-                return 200;
-            }
             if (s.Length < 4 || s[0] != "apps" || s[1] != "api" || s[2] != appId) return 404;
             if (key != token) return 401;
             string[] r = s.Skip(3).ToArray();
             switch (r[0])
             {
                 case "Login":
+                    return 200;
+                case "GetPlatformAttributes":
+                    body = new JObject { ["productName"] = "Hubitat Elevation", ["model"] = "C-8", ["version"] = "2.4.0.0", ["temperatureScale"] = scale }.ToString(Formatting.None);
                     return 200;
                 case "GetStates":
                     body = new JArray(devices.Select(d =>

@@ -28,13 +28,13 @@ namespace SOLNOTEC.SDK.Platform
         };
 
         /// <summary>
-        /// The text of the binary state; the active state is a closed contact, motion, and for water, dry.
+        /// The text of the binary state; the active state is a closed contact, motion, and for water, wet.
         /// </summary>
         private string text(bool active) => kind switch
         {
             SOLNOTECSensorKind.contactClosure => active ? "Closed" : "Open",
             SOLNOTECSensorKind.occupancy => active ? "Occupied" : "Vacant",
-            _ => active ? "Dry" : "Wet"
+            _ => active ? "Wet" : "Dry"
         };
 
         public override void Link()
