@@ -22,7 +22,7 @@ namespace SOLNOTEC.SDK.EntityModel
 {
 	public partial class CPLLCSDKDeviceSecurity : ICPLLCDevicePage
 	{
-		#region IXDeviceBase
+		#region Lifecycle
 		internal SOLNOTEC.BaseClass.EntityModel.SOLNOTECSecuritySystemDevice inDevice() { return _device; }
 		internal void inDevice(SOLNOTEC.BaseClass.EntityModel.SOLNOTECSecuritySystemDevice value) { _device = value; }
 		internal ICPLLCOwner inOwner() { return _owner; }
