@@ -75,9 +75,9 @@ namespace SOLNOTEC.Devices {
                 // previous speed.
                 if(index >= 0) speed.value = index+1;
                 else if(!isOn) speed.value = 0;
-                string mode2 = State.get("breezeMode");
+                string breeze = State.get("breezeMode");
                 // Direction changes only when breezeMode is reported.
-                if(mode2 != null) isReverse = mode2 == "counterclockwise";
+                if(breeze != null) isReverse = breeze == "counterclockwise";
             } catch(Exception e) {
                 onException?.Invoke($"{ID}.update",e);
             }

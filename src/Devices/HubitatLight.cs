@@ -179,8 +179,8 @@ namespace SOLNOTEC.Devices {
             double aI = bBright && I > 0 ? I : lastOnIntensity;
             // H and S are multiplied by 100 and rounded, so H 0.25 and S 1.0 give "25,100,"
             // followed by the device level.
-            string level = $"{(int)Math.Round(H*100)},{(int)Math.Round(S*100)},{IScale.toDevice(aI)}";
-            Owner.command(this, "setColor", level);
+            string color = $"{(int)Math.Round(H*100)},{(int)Math.Round(S*100)},{IScale.toDevice(aI)}";
+            Owner.command(this, "setColor", color);
         }
 
         int commandT() {

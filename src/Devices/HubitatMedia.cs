@@ -27,7 +27,7 @@ namespace SOLNOTEC.Devices
         SOLNOTECMediaPlayerDevice,
         IHubitatDevice
     {
-        private SOLNOTECHubitat bts;
+        private SOLNOTECHubitat _owner;
 
         public string DeviceId
         {
@@ -36,16 +36,16 @@ namespace SOLNOTEC.Devices
 
         public SOLNOTECHubitat Owner
         {
-            get { return bts; }
-            private set { bts = value; }
+            get { return _owner; }
+            private set { _owner = value; }
         }
 
-        private HubitatState btt;
+        private HubitatState _state;
 
         public HubitatState State
         {
-            get { return btt; }
-            private set { btt = value; }
+            get { return _state; }
+            private set { _state = value; }
         }
 
         public SOLNOTECBaseDevice Device

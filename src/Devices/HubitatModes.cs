@@ -4,8 +4,8 @@
  * the current name into a list index. setPress() sends a mode id to the owner and records the
  * chosen name with a timestamp. changed() receives mode names from any feed and uses that record
  * to tell the echo of a local press from a change made on the hub. The mode list is guarded by
- * locking the list object, and the pending record by gLock. The two locks are never held at the
- * same time.
+ * locking the list object, and the pending record by pendingLock. The two locks are never held at
+ * the same time.
  */
 using System;
 using System.Collections.Generic;
@@ -77,7 +77,7 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// Guards pending and pendedAt only. The mode list uses its own lock.
         /// </summary>
-        private readonly Object gLock = new Object();
+        private readonly Object pendingLock = new Object();
 
         public override String ToString()
         {
@@ -136,9 +136,9 @@ namespace SOLNOTEC.Devices
                 return false;
             List<KeyValuePair<String, String>> took =
                 new List<KeyValuePair<String, String>>();
-            // nowId starts at the current mode and is assigned a mode name, not an id. If no entry
-            // is marked active, Current keeps its previous value.
-            String nowId = Current;
+            // currentName starts at the current mode. If no entry is marked active, Current keeps
+            // its previous value.
+            String currentName = Current;
             foreach (JToken m in list)
             {
                 String id = m["id"]?.ToString() ?? String.Empty;
@@ -153,7 +153,7 @@ namespace SOLNOTEC.Devices
                 // does not.
                 if (active != null && active.Type == JTokenType.Boolean
                     && (bool)active)
-                    nowId = name;
+                    currentName = name;
             }
             Boolean changed;
             lock (modes)
@@ -175,7 +175,7 @@ namespace SOLNOTEC.Devices
                 // therefore see either the old list or the new one, never a partial one.
                 modes = took;
             }
-            Current = nowId;
+            Current = currentName;
             updateCurrent();
             return changed;
         }
@@ -230,7 +230,7 @@ namespace SOLNOTEC.Devices
                 return;
             }
             Boolean dup;
-            lock (gLock)
+            lock (pendingLock)
             {
                 // A change counts as the echo only if it has the pressed name and arrives within 5
                 // seconds. For example, a press of "Night" followed by changed("Night") 2 seconds
@@ -258,7 +258,7 @@ namespace SOLNOTEC.Devices
                     return;
                 value = modes[index];
             }
-            lock (gLock)
+            lock (pendingLock)
             {
                 // The name is recorded before the command goes out, so an echo that arrives
                 // quickly is still recognized as the reply to this press.

@@ -26,7 +26,7 @@ namespace SOLNOTEC.Devices
         /// </summary>
         public const string primaryCapability = "RelaySwitch";
 
-        private SOLNOTECHubitat bum;
+        private SOLNOTECHubitat _owner;
 
         public string DeviceId
         {
@@ -35,16 +35,16 @@ namespace SOLNOTEC.Devices
 
         public SOLNOTECHubitat Owner
         {
-            get { return bum; }
-            private set { bum = value; }
+            get { return _owner; }
+            private set { _owner = value; }
         }
 
-        private HubitatState bun;
+        private HubitatState _state;
 
         public HubitatState State
         {
-            get { return bun; }
-            private set { bun = value; }
+            get { return _state; }
+            private set { _state = value; }
         }
 
         public SOLNOTECBaseDevice Device
@@ -52,18 +52,18 @@ namespace SOLNOTEC.Devices
             get { return this; }
         }
 
-        private SOLNOTECSwitchCat buo;
+        private SOLNOTECSwitchCat _category;
 
         /// <summary>
         /// Level for a device with a level, otherwise Generic.
         /// </summary>
         public SOLNOTECSwitchCat Category
         {
-            get { return buo; }
-            private set { buo = value; }
+            get { return _category; }
+            private set { _category = value; }
         }
 
-        private bool bup;
+        private bool _isValve;
 
         /// <summary>
         /// isValve: true for valves (open/closed) vs ordinary switches
@@ -71,19 +71,19 @@ namespace SOLNOTEC.Devices
         /// </summary>
         public bool isValve
         {
-            get { return bup; }
-            private set { bup = value; }
+            get { return _isValve; }
+            private set { _isValve = value; }
         }
 
-        private bool buq;
+        private bool _isSiren;
 
         /// <summary>
         /// isSiren: device with a "sound" attribute; never a valve.
         /// </summary>
         public bool isSiren
         {
-            get { return buq; }
-            private set { buq = value; }
+            get { return _isSiren; }
+            private set { _isSiren = value; }
         }
 
         public HubitatRelay(

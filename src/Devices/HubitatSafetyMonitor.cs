@@ -2,9 +2,9 @@
  * Presents the hub's safety monitor as a security system. The constructor registers a built-in
  * device description and switches off the panel features the monitor lacks. It offers disarm,
  * away, stay and a single custom night mode, and routes those requests back to the owner as
- * monitor commands. take() and alert() only record the raw status and alert strings under rLock.
- * update() takes a snapshot of both and turns them into arming mode, delay and alarm flags. New
- * hub values therefore show only after update() runs.
+ * monitor commands. take() and alert() only record the raw status and alert strings under
+ * statusLock. update() takes a snapshot of both and turns them into arming mode, delay and alarm
+ * flags. New hub values therefore show only after update() runs.
  */
 using System;
 using System.Collections.Generic;
@@ -36,7 +36,7 @@ namespace SOLNOTEC.Devices
         /// </summary>
         public const string cNight = "Armed Night";
 
-        private SOLNOTECHubitat buu;
+        private SOLNOTECHubitat _owner;
 
         public string DeviceId
         {
@@ -45,16 +45,16 @@ namespace SOLNOTEC.Devices
 
         public SOLNOTECHubitat Owner
         {
-            get { return buu; }
-            private set { buu = value; }
+            get { return _owner; }
+            private set { _owner = value; }
         }
 
-        private HubitatState buv;
+        private HubitatState _state;
 
         public HubitatState State
         {
-            get { return buv; }
-            private set { buv = value; }
+            get { return _state; }
+            private set { _state = value; }
         }
 
         public SOLNOTECBaseDevice Device
@@ -65,26 +65,26 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// Raw safety monitor status and alert as last received.
         /// </summary>
-        private string buw = String.Empty;
+        private string _status = String.Empty;
 
         public string Status
         {
-            get { return buw; }
-            private set { buw = value; }
+            get { return _status; }
+            private set { _status = value; }
         }
 
-        private string bux = String.Empty;
+        private string _alert = String.Empty;
 
         public string Alert
         {
-            get { return bux; }
-            private set { bux = value; }
+            get { return _alert; }
+            private set { _alert = value; }
         }
 
         /// <summary>
         /// Guards Status/Alert across threads.
         /// </summary>
-        private readonly Object rLock = new Object();
+        private readonly Object statusLock = new Object();
 
         public override String ToString()
         {
@@ -155,7 +155,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke("HubitatSafetyMonitor take " + status);
             if (String.IsNullOrEmpty(status))
                 return;
-            lock (rLock)
+            lock (statusLock)
             {
                 // The alert is cleared only on a change from armed to disarmed. For example, going
                 // from "armedAway" to "disarmed" clears "intrusion", while a repeated "disarmed"
@@ -181,7 +181,7 @@ namespace SOLNOTEC.Devices
             // An "arming" alert is ignored and never stored, so it cannot raise isAlarmActive.
             if (String.IsNullOrEmpty(value) || value == "arming")
                 return;
-            lock (rLock)
+            lock (statusLock)
             {
                 if (value == "cleared")
                 {
@@ -216,7 +216,7 @@ namespace SOLNOTEC.Devices
                 string alert;
                 // Both values are copied under one lock so the flags below come from one
                 // consistent pair, even if take() or alert() runs at the same time.
-                lock (rLock)
+                lock (statusLock)
                 {
                     status = Status;
                     alert = Alert;
