@@ -1,5 +1,5 @@
 /*
- * The host's driver of a platform: it holds the platform's configuration (its()) and the values
+ * The host's driver of a platform: it holds the platform's configuration and the values
  * the user applied, the debug state from a debug switch it starts, the errors of an apply and the
  * errors raised outside one, the licence state, and the paired devices it hands the host, each
  * pushed the changes of its device.
@@ -57,27 +57,27 @@ namespace SOLNOTEC.SDK.Platform
 
         public IReadOnlyList<IPlatformExtension> PairedDevices { get { lock (paired) return paired.Values.ToList<IPlatformExtension>(); } }
 
-        public bool useAsLights => its().getBool(CPLLCIO.cAsLights);
-        public bool useNativeShades => its().getBool(CPLLCIO.cNativeShades);
-        public bool useNativeFans => its().getBool(CPLLCIO.cNativeFans);
-        public bool useNativeSensors => its().getBool(CPLLCIO.cNativeSensors);
-        public bool useNativeSecurity => its().getBool(CPLLCIO.cNativeSecurity);
+        public bool useAsLights => configuration().getBool(CPLLCIO.cAsLights);
+        public bool useNativeShades => configuration().getBool(CPLLCIO.cNativeShades);
+        public bool useNativeFans => configuration().getBool(CPLLCIO.cNativeFans);
+        public bool useNativeSensors => configuration().getBool(CPLLCIO.cNativeSensors);
+        public bool useNativeSecurity => configuration().getBool(CPLLCIO.cNativeSecurity);
 
         /// <summary>
         /// Whether temperatures are shown in Celsius, for a device that reports in Celsius when hubCelsius.
         /// </summary>
         public bool showCelsius(bool hubCelsius)
         {
-            string? scale = its().getString(CPLLCIO.cTempScale);
+            string? scale = configuration().getString(CPLLCIO.cTempScale);
             return scale == CPLLCIO.cCelsius || (scale != CPLLCIO.cFahrenheit && hubCelsius);
         }
 
-        public CPLLCIO its() => io!;
-        public void its(CPLLCIO value) => io = value;
-        public DriverControllerCreationArgs ito() => args;
-        public DriverImplementationResources itr() => resources;
-        public bool itj() => debug.isOn;
-        public Dictionary<string, string> itt() => eDict;
+        public CPLLCIO configuration() => io!;
+        public void configuration(CPLLCIO value) => io = value;
+        public DriverControllerCreationArgs creationArgs() => args;
+        public DriverImplementationResources implementationResources() => resources;
+        public bool isDebug() => debug.isOn;
+        public Dictionary<string, string> applyErrors() => eDict;
 
         public void toConsole(string message) => debug.Log(message);
 
@@ -103,7 +103,7 @@ namespace SOLNOTEC.SDK.Platform
         public void invalidOption(string id, string message)
         {
             onConsole?.Invoke($"invalidOption {id}: {message}");
-            lock (eDict) foreach (string item in its().errorsFor(id)) eDict[item] = message;
+            lock (eDict) foreach (string item in configuration().errorsFor(id)) eDict[item] = message;
         }
 
         public void invalidIPAddress() => invalidOption(CPLLCIO.cHost, "Invalid IP Address");
@@ -112,7 +112,7 @@ namespace SOLNOTEC.SDK.Platform
 
         protected virtual void handleDebug()
         {
-            onConsole = itj() ? toConsole : null;
+            onConsole = isDebug() ? toConsole : null;
             if (io != null) io.onConsole = onConsole;
         }
 
@@ -123,7 +123,7 @@ namespace SOLNOTEC.SDK.Platform
         protected virtual ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             lock (eDict) eDict.Clear();
-            its().take(values);
+            configuration().take(values);
             return null;
         }
 

@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Platform
             UxCategory = category;
             Settings.isTesting = testing;
             Settings.uiTitle = device.Name;
-            nd = new CPLLCIO(platform.ito(), platform.itr());
+            nd = new CPLLCIO(platform.creationArgs(), platform.implementationResources());
             ConfigurationController = new DelegateDataDrivenConfigurationController(nd.Args, ApplyConfigurationItems);
         }
 

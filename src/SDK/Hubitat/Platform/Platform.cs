@@ -62,17 +62,17 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
         /// Key of the last successful link, built as address|makerId|token; empty means the next
         /// link must run again.
         /// </summary>
-        private volatile string uia_nodots = string.Empty;
+        private volatile string lastLinkKey = string.Empty;
         /// <summary>
         /// Managed thread ID of the thread inside hubitat.Link, or -1 when no link is running;
         /// inCallback compares against it.
         /// </summary>
-        private volatile int ice_threadid = -1;
+        private volatile int linkThreadId = -1;
         /// <summary>
         /// Last seen button count per button device ID, used by update to detect a changed set of
         /// buttons.
         /// </summary>
-        private readonly Dictionary<string, int> mb_DeviceHash = new();
+        private readonly Dictionary<string, int> buttonCounts = new();
 
         /// <summary>
         /// Mode names joined with '|' as last seen; empty means no list has been recorded yet.
@@ -106,39 +106,39 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
         {
             onConsole?.Invoke("Hubitat.initializePlatform");
 
-            its(new(ito(), itr()));
-            if(itj()) its().onConsole = toConsole;
-            its().onException = onException;
+            configuration(new(creationArgs(), implementationResources()));
+            if(isDebug()) configuration().onConsole = toConsole;
+            configuration().onException = onException;
 
-            its().establishIP("maker.hubitat.com", 80);
+            configuration().establishIP("maker.hubitat.com", 80);
 
             // "Connect" is the step ID that ApplyConfigurationItems checks before relinking on
             // UpdateChanges.
-            its().addStep("Connect");
+            configuration().addStep("Connect");
 
-            its().addLM(id.URL);
+            configuration().addLM(id.URL);
 
             // Both strings are read back and trimmed by linkHubitat; an empty Maker API ID stops
             // the link there.
-            its().addString("makerId", "Maker API ID", "Hubitat Maker API ID", string.Empty, true, false);
-            its().addString("token", "API Token", "Hubitat Access Token", string.Empty, true, false);
+            configuration().addString("makerId", "Maker API ID", "Hubitat Maker API ID", string.Empty, true, false);
+            configuration().addString("token", "API Token", "Hubitat Access Token", string.Empty, true, false);
 
-            its().errorsOn("token", new[] { "token" });
+            configuration().errorsOn("token", new[] { "token" });
 
-            its().addAsLights();
-            its().addNativeShades();
-            its().addNativeFans();
-            its().addNativeSensors();
-            its().addNativeSecurity();
+            configuration().addAsLights();
+            configuration().addNativeShades();
+            configuration().addNativeFans();
+            configuration().addNativeSensors();
+            configuration().addNativeSecurity();
 
-            its().addTempScale(true);
+            configuration().addTempScale(true);
 
-            CPLLCIO.fillIn(its().Args.Definition.Items);
+            CPLLCIO.fillIn(configuration().Args.Definition.Items);
 
             // Created only after all items are defined, and the same controller is assigned to
-            // its(), so changes from either side go through ApplyConfigurationItems.
-            ConfigurationController = new DelegateDataDrivenConfigurationController(its().Args, ApplyConfigurationItems);
-            its().ConfigurationController = ConfigurationController; }
+            // configuration(), so changes from either side go through ApplyConfigurationItems.
+            ConfigurationController = new DelegateDataDrivenConfigurationController(configuration().Args, ApplyConfigurationItems);
+            configuration().ConfigurationController = ConfigurationController; }
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             onConsole?.Invoke($"Hubitat.{nameof(ApplyConfigurationItems)}(action={action}, stepId={stepId})");
@@ -149,10 +149,10 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
                 base.ApplyConfigurationItems(action, stepId, values);
 
                 // A new device always links with apply=true; an update links only for the Connect
-                // step, and neither links while itt() holds any entries.
+                // step, and neither links while applyErrors() holds any entries.
                 bool apply = (action == DataDrivenConfigurationController.ApplyConfigurationAction.NewDevice);
                 if((apply || (action == DataDrivenConfigurationController.ApplyConfigurationAction.UpdateChanges
-                    && stepId == "Connect")) && itt().Count == 0)
+                    && stepId == "Connect")) && applyErrors().Count == 0)
                     linkHubitat(apply); }
             catch(Exception e) { onException("ApplyConfigurationItems", e); }
 
@@ -166,17 +166,17 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
         {
             onConsole?.Invoke($"Hubitat.{nameof(linkHubitat)}(apply={apply})");
 
-            string address = (its().getString("host") ?? string.Empty).Trim();
-            int port = (int)its().getLong("port");
+            string address = (configuration().getString("host") ?? string.Empty).Trim();
+            int port = (int)configuration().getLong("port");
 
-            string makerid = (its().getString("makerId") ?? string.Empty).Trim();
-            string token = (its().getString("token") ?? string.Empty).Trim();
+            string makerid = (configuration().getString("makerId") ?? string.Empty).Trim();
+            string token = (configuration().getString("token") ?? string.Empty).Trim();
 
             // Port 80 or a non-positive port leaves the address bare; e.g. host hub with port 8080
             // gives hub:8080, while with port 80 it gives just hub.
             string addr = port > 0 && port != 80? $"{address}:{port}": address;
 
-            string deviceHash = $"{addr}|{makerid}|{token}";
+            string linkKey = $"{addr}|{makerid}|{token}";
 
             try {
                 lock(_syncdevice)
@@ -184,7 +184,7 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
                     if(disposing) return;
                     // Same address, ID and token as the last successful link, with a live client:
                     // nothing to do.
-                    if(hubitat != null && deviceHash == uia_nodots) return;
+                    if(hubitat != null && linkKey == lastLinkKey) return;
                     if(makerid == string.Empty) {
                         invalidOption("makerId", "Invalid Maker API ID");
                         return; }
@@ -207,11 +207,11 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
 
                     // Cleared before linking, so a failed or interrupted link leaves no saved key
                     // and the next attempt runs again.
-                    uia_nodots = string.Empty;
+                    lastLinkKey = string.Empty;
 
                     // Marks this thread as the link thread so callbacks raised inside Link act
                     // directly; the finally block resets it even when Link throws.
-                    ice_threadid = Thread.CurrentThread.ManagedThreadId;
+                    linkThreadId = Thread.CurrentThread.ManagedThreadId;
                     bool ok;
                     try
                     {
@@ -219,21 +219,21 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
                     }
                     finally
                     {
-                        ice_threadid = -1;
+                        linkThreadId = -1;
                     }
 
                     // The key is saved only for a link that succeeded while the platform was not
                     // being disposed.
                     if(ok && !disposing)
-                        uia_nodots = deviceHash; } }
+                        lastLinkKey = linkKey; } }
             catch(Exception e) { onException(nameof(linkHubitat), e); } }
         /// <summary>
         /// True only on the thread currently running hubitat.Link.
         /// </summary>
         private bool inCallback()
         {
-            onConsole?.Invoke($"Hubitat.{nameof(inCallback)}, Thread.ManagedThreadId={ice_threadid}");
-            return (Thread.CurrentThread.ManagedThreadId == ice_threadid); }
+            onConsole?.Invoke($"Hubitat.{nameof(inCallback)}, Thread.ManagedThreadId={linkThreadId}");
+            return (Thread.CurrentThread.ManagedThreadId == linkThreadId); }
         private void whenInCallback(Action b, string message)
         {
             onConsole?.Invoke($"{nameof(whenInCallback)}, message='{message}'.");
@@ -243,7 +243,7 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
             if(inCallback()) b();
             else
             {
-                uia_nodots = string.Empty;
+                lastLinkKey = string.Empty;
                 onError(message); } }
         private void handleError(string message)
         {
@@ -259,16 +259,16 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
 
             if(device is HubitatButtons button)
             {
-                int nEvents = button.Count;
+                int buttonCount = button.Count;
                 bool update_button;
-                lock(mb_DeviceHash)
+                lock(buttonCounts)
                 {
                     // Rebuilds only when a count was recorded before and differs; e.g. recorded 4
                     // and now 5 rebuilds, while a device with no recorded count just gets 5
                     // stored.
-                    update_button = mb_DeviceHash.TryGetValue(button.ID, out int count)
-                        && !(count == nEvents);
-                    mb_DeviceHash[button.ID] = nEvents;
+                    update_button = buttonCounts.TryGetValue(button.ID, out int count)
+                        && count != buttonCount;
+                    buttonCounts[button.ID] = buttonCount;
                 }
                 if (update_button)
                     (pairedDevice(button) as CPLLCSDKPairedButtonList)?.setItems(buttons(button));
@@ -308,34 +308,34 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
             onConsole?.Invoke($"{nameof(assignPairedDevice)} device={device.ID}");
 
             if(device is HubitatLight light)
-                return new CPLLCSDKPairedLight(this, light, itj());
+                return new CPLLCSDKPairedLight(this, light, isDebug());
 
             if(device is HubitatLock hubLock)
-                return new CPLLCSDKPairedLock(this, hubLock, itj());
+                return new CPLLCSDKPairedLock(this, hubLock, isDebug());
 
             if(device is HubitatCover cover)
             {
                 // Garage doors become entry devices; other covers become native shades when
                 // useNativeShades is set, passing whether the cover reports a position.
                 if(cover.Category == BaseClass.SOLNOTECCoverCat.garagedoor)
-                    return new CPLLCSDKPairedEntry(this, cover, itj());
+                    return new CPLLCSDKPairedEntry(this, cover, isDebug());
                 return useNativeShades
-                    ? new CPLLCSDKPairedShade(this, cover, itj(), true, cover.hasPosition)
-                    : new CPLLCSDKPairedCover(this, cover, itj());
+                    ? new CPLLCSDKPairedShade(this, cover, isDebug(), true, cover.hasPosition)
+                    : new CPLLCSDKPairedCover(this, cover, isDebug());
             }
 
             if(device is HubitatFan fan)
-                return new CPLLCSDKPairedFan(this, fan, itj());
+                return new CPLLCSDKPairedFan(this, fan, isDebug());
 
             if(device is HubitatThermostat thermostat)
-                return new CPLLCSDKPairedHVAC(this, thermostat, itj());
+                return new CPLLCSDKPairedHVAC(this, thermostat, isDebug());
 
             if(device is HubitatButtons button)
             {
                 // Records the starting count, so an update with the same count does not rebuild
                 // the list.
-                lock(mb_DeviceHash) mb_DeviceHash[button.ID] = button.Count;
-                CPLLCSDKPairedButtonList buttonList = new(this, button, "Push Buttons", null, null, 50, itj(), buttons(button))
+                lock(buttonCounts) buttonCounts[button.ID] = button.Count;
+                CPLLCSDKPairedButtonList buttonList = new(this, button, "Push Buttons", null, null, 50, isDebug(), buttons(button))
                 {
                     Settings = { useSaveState = false, uiTitle = button.Name },
                 };
@@ -350,7 +350,7 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
                 // Records the starting names, so update rebuilds the list only once the set of
                 // modes changes.
                 lock (_syncmode) mode_names = string.Join("|", mode.Names());
-                CPLLCSDKPairedButtonList modeList = new(this, mode, "Set Mode", null, null, 50, itj(), buttons(mode))
+                CPLLCSDKPairedButtonList modeList = new(this, mode, "Set Mode", null, null, 50, isDebug(), buttons(mode))
                 {
                     Settings = { useSaveState = false, uiTitle = mode.Name },
                 };
@@ -359,26 +359,26 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
             }
 
             if(device is HubitatSafetyMonitor security)
-                return new CPLLCSDKPairedSecurity(this, security, owner => security.securitymodel(owner), owner => security.securitypage(owner), itj());
+                return new CPLLCSDKPairedSecurity(this, security, owner => security.securitymodel(owner), owner => security.securitypage(owner), isDebug());
 
-            if(device is HubitatMeasure appliance)
-                return new CPLLCSDKPairedSensor(this, appliance, itj(), _sensorKind(appliance.Kind));
+            if(device is HubitatMeasure measure)
+                return new CPLLCSDKPairedSensor(this, measure, isDebug(), _sensorKind(measure.Kind));
 
             if(device is HubitatMedia media)
-                return new CPLLCSDKPairedMediaPlayer(this, media, itj());
+                return new CPLLCSDKPairedMediaPlayer(this, media, isDebug());
 
             if(device is HubitatSensor sensor)
-                return new CPLLCSDKPairedBinarySensor(this, sensor, itj(), sensor.TextOn, sensor.TextOff);
+                return new CPLLCSDKPairedBinarySensor(this, sensor, isDebug(), sensor.TextOn, sensor.TextOff);
 
             if(device is HubitatRelay relay)
             {
                 // Sirens and valves are tested before the outlet category, so neither ever becomes
                 // an outlet; any other relay becomes a plain switch.
-                if(relay.isSiren) return new CPLLCSDKPairedSwitch(this, relay, itj(), "Sirens", null, null, null, null, null, true);
-                if(relay.isValve) return new CPLLCSDKPairedSwitch(this, relay, itj(), "Valves", null, null, null, null, null, true);
+                if(relay.isSiren) return new CPLLCSDKPairedSwitch(this, relay, isDebug(), "Sirens", null, null, null, null, null, true);
+                if(relay.isValve) return new CPLLCSDKPairedSwitch(this, relay, isDebug(), "Valves", null, null, null, null, null, true);
                 if(relay.Category == BaseClass.SOLNOTECSwitchCat.outlet)
-                    return new CPLLCSDKPairedOutlet(this, relay, itj());
-                return new CPLLCSDKPairedSwitch(this, relay, itj(), null, null, null, null, null, null, false); }
+                    return new CPLLCSDKPairedOutlet(this, relay, isDebug());
+                return new CPLLCSDKPairedSwitch(this, relay, isDebug(), null, null, null, null, null, null, false); }
         
             return null; }
         /// <summary>
@@ -418,11 +418,11 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
             whenInCallback(invalidToken, "Invalid Token"); }
         private void notFound()
         {
-            whenInCallback(notFound0, "Not Found"); }
+            whenInCallback(makerIdNotFound, "Not Found"); }
         /// <summary>
         /// Marks the Maker API ID option invalid with the text Not Found.
         /// </summary>
-        private void notFound0()
+        private void makerIdNotFound()
         {
             invalidOption("makerId", "Not Found"); }
         /// <summary>
