@@ -86,10 +86,7 @@ namespace SOLNOTEC.Devices
                 // The summary lists mode ids, not names, followed by the current mode name and
                 // availability.
                 return String.Format("HubitatModes({0}, current={1}, {2})",
-                    string.Join(",",
-                        modes.Select
-                            (delegate (KeyValuePair<String, String> p)
-                            { return p.Key; })),
+                    string.Join(",", modes.Select(p => p.Key)),
                     Current, isAvailable);
             }
         }
@@ -160,17 +157,7 @@ namespace SOLNOTEC.Devices
             {
                 // Only the id sequences are compared, so renaming a mode returns false. For
                 // example, ids [1,2] replaced by [1,2,3], or by [2,1], returns true.
-                changed = !took.Select
-                        (
-                            delegate
-                            (KeyValuePair<String, String> p)
-                            { return p.Key; }
-                        ).SequenceEqual(modes.Select
-                        (
-                            delegate
-                            (KeyValuePair<String, String> p)
-                            { return p.Key; }
-                        ));
+                changed = !took.Select(p => p.Key).SequenceEqual(modes.Select(p => p.Key));
                 // The whole list reference is swapped under the lock. Names() and ToString()
                 // therefore see either the old list or the new one, never a partial one.
                 modes = took;
@@ -202,11 +189,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke("HubitatModes Names");
             lock (modes)
             {
-                return modes.Select
-                    (
-                        delegate (KeyValuePair<String, String> p)
-                        { return p.Value; }
-                    ).ToList();
+                return modes.Select(p => p.Value).ToList();
             }
         }
 

@@ -79,41 +79,33 @@ namespace SOLNOTEC.Devices
             JArray capabilityList = o["capabilities"] as JArray;
             if (capabilityList != null)
             {
-                using (IEnumerator<JToken> enumerator = capabilityList.GetEnumerator())
+                foreach (JToken token in capabilityList)
                 {
-                    while (enumerator.MoveNext())
+                    // Only string tokens count; numbers, objects and nulls in the array are
+                    // skipped.
+                    if (token.Type == JTokenType.String)
                     {
-                        JToken token = enumerator.Current;
-                        // Only string tokens count; numbers, objects and nulls in the array are
-                        // skipped.
-                        if (token.Type == JTokenType.String)
-                        {
-                            state.Capabilities.Add(token.ToString());
-                        }
+                        state.Capabilities.Add(token.ToString());
                     }
                 }
             }
             JArray commandList = o["commands"] as JArray;
             if (commandList != null)
             {
-                using (IEnumerator<JToken> enumerator = commandList.GetEnumerator())
+                foreach (JToken token in commandList)
                 {
-                    while (enumerator.MoveNext())
+                    if (token.Type == JTokenType.String)
                     {
-                        JToken token = enumerator.Current;
-                        if (token.Type == JTokenType.String)
+                        state.Commands.Add(token.ToString());
+                    }
+                    else
+                    {
+                        // A command may also be an object whose command property is taken; if
+                        // that property is absent, requiredString adds an empty string to the
+                        // set.
+                        if (token is JObject)
                         {
-                            state.Commands.Add(token.ToString());
-                        }
-                        else
-                        {
-                            // A command may also be an object whose command property is taken; if
-                            // that property is absent, requiredString adds an empty string to the
-                            // set.
-                            if (token is JObject)
-                            {
-                                state.Commands.Add(requiredString(token["command"]));
-                            }
+                            state.Commands.Add(requiredString(token["command"]));
                         }
                     }
                 }
@@ -121,20 +113,16 @@ namespace SOLNOTEC.Devices
             JObject attributeObject = o["attributes"] as JObject;
             if (attributeObject != null)
             {
-                using (IEnumerator<JProperty> enumerator = attributeObject.Properties().GetEnumerator())
+                foreach (JProperty property in attributeObject.Properties())
                 {
-                    while (enumerator.MoveNext())
+                    // The two excluded property names are skipped, and every other property is
+                    // stored by name, so a later duplicate overwrites an earlier one.
+                    if (property.Name != "\u0076\u0061\u006c\u0075\u0065" && property.Name != "\u0075\u006e\u0069\u0074")
                     {
-                        JProperty property = enumerator.Current;
-                        // The two excluded property names are skipped, and every other property is
-                        // stored by name, so a later duplicate overwrites an earlier one.
-                        if (!(property.Name == "\u0076\u0061\u006c\u0075\u0065") && !(property.Name == "\u0075\u006e\u0069\u0074"))
-                        {
-                            // A JSON null is stored as a null entry, which get treats as absent.
-                            // Objects and arrays are stored as JSON text, which getList can parse
-                            // later.
-                            state.Attributes[property.Name] = ((property.Value == null || property.Value.Type == JTokenType.Null) ? null : property.Value.ToString());
-                        }
+                        // A JSON null is stored as a null entry, which get treats as absent.
+                        // Objects and arrays are stored as JSON text, which getList can parse
+                        // later.
+                        state.Attributes[property.Name] = property.Value == null || property.Value.Type == JTokenType.Null ? null : property.Value.ToString();
                     }
                 }
             }
@@ -271,13 +259,9 @@ namespace SOLNOTEC.Devices
             }
             try
             {
-                using (IEnumerator<JToken> enumerator = JArray.Parse(text).GetEnumerator())
+                foreach (JToken token in JArray.Parse(text))
                 {
-                    while (enumerator.MoveNext())
-                    {
-                        JToken token = enumerator.Current;
-                        list.Add(token.ToString());
-                    }
+                    list.Add(token.ToString());
                 }
             }
             catch (Exception)

@@ -79,57 +79,49 @@ namespace SOLNOTEC.Devices
                 supported = new List<string> { "\u006f\u0066\u0066", "\u0061\u0075\u0074\u006f", "\u0065\u006d\u0065\u0072\u0067\u0065\u006e\u0063\u0079\u0048\u0065\u0061\u0074", "\u0065\u0063\u006f\u006e\u006f\u006d\u0079" };
             }
             modes = new Dictionary<string, string>();
-            using (List<string>.Enumerator enumerator = supported.GetEnumerator())
+            foreach (string mode in supported)
             {
-                while (enumerator.MoveNext())
+                // The four known hub names map to fixed base-class mode constants, and any
+                // other name is keyed by its HubitatDevice.label text. A later name that lands
+                // on an existing key replaces the earlier entry.
+                switch (mode)
                 {
-                    String mode = enumerator.Current;
-                    // The four known hub names map to fixed base-class mode constants, and any
-                    // other name is keyed by its HubitatDevice.label text. A later name that lands
-                    // on an existing key replaces the earlier entry.
-                    switch (mode)
-                    {
-                        case "\u006f\u0066\u0066":
-                            {
-                                modes[CPLLCHVACDevice.modeOFF] = mode;
-                                break;
-                            }
-                        case "\u0061\u0075\u0074\u006f":
-                            {
-                                modes[CPLLCHVACDevice.modeCOOL] = mode;
-                                break;
-                            }
-                        case "\u0065\u006d\u0065\u0072\u0067\u0065\u006e\u0063\u0079\u0048\u0065\u0061\u0074":
-                            {
-                                modes[CPLLCHVACDevice.modeHEAT] = mode;
-                                break;
-                            }
-                        case "\u0065\u0063\u006f\u006e\u006f\u006d\u0079":
-                            {
-                                modes[CPLLCHVACDevice.modeAUTO] = mode;
-                                break;
-                            }
-                        default:
-                            {
-                                modes[HubitatDevice.label(mode)] = mode;
-                                break;
-                            }
-                    }
+                    case "\u006f\u0066\u0066":
+                        {
+                            modes[CPLLCHVACDevice.modeOFF] = mode;
+                            break;
+                        }
+                    case "\u0061\u0075\u0074\u006f":
+                        {
+                            modes[CPLLCHVACDevice.modeCOOL] = mode;
+                            break;
+                        }
+                    case "\u0065\u006d\u0065\u0072\u0067\u0065\u006e\u0063\u0079\u0048\u0065\u0061\u0074":
+                        {
+                            modes[CPLLCHVACDevice.modeHEAT] = mode;
+                            break;
+                        }
+                    case "\u0065\u0063\u006f\u006e\u006f\u006d\u0079":
+                        {
+                            modes[CPLLCHVACDevice.modeAUTO] = mode;
+                            break;
+                        }
+                    default:
+                        {
+                            modes[HubitatDevice.label(mode)] = mode;
+                            break;
+                        }
                 }
             }
             fanModes = new Dictionary<string, string>();
-            using (List<string>.Enumerator enumerator = State.getList("\u0073\u0075\u0070\u0070\u006f\u0072\u0074\u0065\u0064\u0054\u0068\u0065\u0072\u006d\u006f\u0073\u0074\u0061\u0074\u0046\u0061\u006e\u004d\u006f\u0064\u0065\u0073").GetEnumerator())
+            foreach (string fanMode in State.getList("\u0073\u0075\u0070\u0070\u006f\u0072\u0074\u0065\u0064\u0054\u0068\u0065\u0072\u006d\u006f\u0073\u0074\u0061\u0074\u0046\u0061\u006e\u004d\u006f\u0064\u0065\u0073"))
             {
-                while (enumerator.MoveNext())
+                string fanLabel = HubitatDevice.label(fanMode);
+                // For fan modes the first hub value wins when two share a label. An absent or
+                // empty list leaves fanModes empty, so sendFanCommand then sends nothing.
+                if (!fanModes.ContainsKey(fanLabel))
                 {
-                    String fanMode = enumerator.Current;
-                    string fanLabel = HubitatDevice.label(fanMode);
-                    // For fan modes the first hub value wins when two share a label. An absent or
-                    // empty list leaves fanModes empty, so sendFanCommand then sends nothing.
-                    if (!fanModes.ContainsKey(fanLabel))
-                    {
-                        fanModes.Add(fanLabel, fanMode);
-                    }
+                    fanModes.Add(fanLabel, fanMode);
                 }
             }
         }
@@ -147,7 +139,7 @@ namespace SOLNOTEC.Devices
             }
             // With no match, FirstOrDefault gives a default pair whose Key is null, and that null
             // brings in the ?? fallback.
-            return candidates.FirstOrDefault((KeyValuePair<string, string> p) => p.Value == value).Key ?? HubitatDevice.label(value);
+            return candidates.FirstOrDefault(p => p.Value == value).Key ?? HubitatDevice.label(value);
         }
 
         /// <summary>
