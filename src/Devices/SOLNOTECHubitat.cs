@@ -47,6 +47,9 @@ namespace SOLNOTEC.Devices
         /// </summary>
         public const int silentSeconds = 90;
 
+        /// <summary>
+        /// Timeout (seconds) of the login check.
+        /// </summary>
         public const int checkSeconds = 5;
 
         /// <summary>
@@ -148,13 +151,13 @@ namespace SOLNOTEC.Devices
                 c = ws;
                 ws = null;
             }
-            SOLNOTECTimer r = (retryTimer);
-            SOLNOTECTimer t = (reopenTimer);
-            SOLNOTECTimer x = (checkTimer);
-            PCQueue<string> y = (rxQueue);
-            PCQueue<HubitatCommand> z = (cmdQueue);
-            SOLNOTECHttp o = (http);
-            SOLNOTECHttp v = (httpEvents);
+            SOLNOTECTimer r = retryTimer;
+            SOLNOTECTimer t = reopenTimer;
+            SOLNOTECTimer x = checkTimer;
+            PCQueue<string> y = rxQueue;
+            PCQueue<HubitatCommand> z = cmdQueue;
+            SOLNOTECHttp o = http;
+            SOLNOTECHttp v = httpEvents;
             // Fields are nulled before anything is disposed, so callbacks running meanwhile see no
             // queue or timer and stop queueing work.
             retryTimer = null;
@@ -226,7 +229,7 @@ namespace SOLNOTEC.Devices
                 host = (host ?? string.Empty).Trim();
                 // Blank input is refused without contacting the hub.
                 if (host == string.Empty || string.IsNullOrEmpty(appId) || string.IsNullOrEmpty(token)) return false;
-                using (SOLNOTECHttp c = openHttp(host, 5))
+                using (SOLNOTECHttp c = openHttp(host, checkSeconds))
                 {
                     // Any success status on this request counts as approval of the token.
                     c.getString("/apps/api/" + Uri.EscapeDataString(appId) + "/Login?access_token=" + Uri.EscapeDataString(token), 1);
@@ -267,7 +270,7 @@ namespace SOLNOTEC.Devices
                     retry = retrySeconds;
                     if (Address == string.Empty)
                     {
-onInvalidIP?.Invoke();
+                        onInvalidIP?.Invoke();
                         return false;
                     }
                     if (AppId == string.Empty)
@@ -550,7 +553,7 @@ onInvalidIP?.Invoke();
                         c |= applyMeasure(o);
                         continue;
                     }
-                    /// A device that is now a different family than it was must be recreated.
+                    // A device that is now a different family than it was must be recreated.
                     onConsole?.Invoke($"SOLNOTECHubitat.apply() replacing {S} with another family of device");
                     lock (Devices) Devices.Remove(S.Id);
                     lock (registered) registered.Remove(S.Id);
@@ -582,7 +585,7 @@ onInvalidIP?.Invoke();
                 }
                 c |= applyMeasure(o);
             }
-            /// Devices the hub no longer reports, and their Measure children, become unavailable.
+            // Devices the hub no longer reports, and their Measure children, become unavailable.
             List<IHubitatDevice> gone; lock (Devices) gone = Devices.Values.Where(v => !ids.Contains(v.DeviceId)).ToList();
             foreach (IHubitatDevice dev in gone)
             {
@@ -593,7 +596,7 @@ onInvalidIP?.Invoke();
             }
             c |= applyModes(modes);
             c |= applyHsm(events);
-            if (c) onEnd?.Invoke(); /// One save for a whole polling round rather than one per device.
+            if (c) onEnd?.Invoke(); // One save for a whole polling round rather than one per device.
         }
 
         /// <summary>
@@ -812,7 +815,7 @@ onInvalidIP?.Invoke();
         private void socketOpened()
         {
             onConsole?.Invoke("SOLNOTECHubitat.socketOpened()");
-            /// An empty entry makes the event worker verify the link and reread all states.
+            // An empty entry makes the event worker verify the link and reread all states.
             rxQueue?.TryEnqueue(string.Empty);
         }
 
@@ -889,7 +892,7 @@ onInvalidIP?.Invoke();
                 if (buttons != null && name == "pushed") buttons.pushed(value);
                 device.update();
                 onUpdate?.Invoke(device.Device);
-                /// Measure children receive no events of their own, so the matching one is updated alongside its parent.
+                // Measure children receive no events of their own, so the matching one is updated alongside its parent.
                 HubitatMeasure m;
                 lock (measures) measures.TryGetValue(id, out m);
                 if (m != null && ReferenceEquals(m.Of, device)) { m.update(); onUpdate?.Invoke(m); }
@@ -918,7 +921,7 @@ onInvalidIP?.Invoke();
                 return;
             }
             opened = true;
-            apply(states, queryModes(c), queryEvents(c)); /// Replaces whatever was missed while the socket was down.
+            apply(states, queryModes(c), queryEvents(c)); // Replaces whatever was missed while the socket was down.
         }
 
         /// <summary>

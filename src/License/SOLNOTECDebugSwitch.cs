@@ -142,7 +142,7 @@ namespace SOLNOTEC.License
             Boolean value = false;
             try
             {
-                value = (alsoOn != null ? alsoOn() : false);
+                value = alsoOn != null ? alsoOn() : false;
             }
             catch (Exception ex)
             {
@@ -178,7 +178,7 @@ namespace SOLNOTEC.License
             Boolean nowOn;
             lock (sync)
             {
-                nowOn = (atStart || alsoOnState || (assemblyFlag != null ? assemblyFlag.isSet : false) || (clientFlag != null ? clientFlag.isSet : false) ? true : false);
+                nowOn = atStart || alsoOnState || (assemblyFlag != null ? assemblyFlag.isSet : false) || (clientFlag != null ? clientFlag.isSet : false);
                 // Nothing is printed or raised when the state is unchanged, so repeated
                 // notifications have no effect.
                 if (nowOn == isOn)

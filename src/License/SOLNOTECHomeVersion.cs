@@ -59,7 +59,7 @@ namespace SOLNOTEC.License
                 {
                     return unknown;
                 }
-                return (majorVersion > major ? true : majorVersion < major ? false : minorVersion >= minor);
+                return majorVersion > major || (majorVersion == major && minorVersion >= minor);
             }
         }
 

@@ -69,7 +69,7 @@ public class CPLLCSDKDeviceSecuritySystem : CPLLCSDKDeviceModel {
 			// The clear action depends only on hasIsAlarmActive, not on any per-type flag.
 			if (securitySystem.hasIsAlarmActive        ) {SOLNOTECAction.KV(driver, cnClearAlarms , "Clear Alarms"         ).onExecuted += clearAlarms;     }
 
-			((BaseDriverEntity)driver.Entity).RaiseDefinitionChangedEvent();
+			driver.Entity.RaiseDefinitionChangedEvent();
 		} catch (Exception e) {
 			onException?.Invoke($"Updating Alarm Actions for {dvc.Name}", e);
         }

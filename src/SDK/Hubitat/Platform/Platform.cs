@@ -150,7 +150,7 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
 
                 // A new device always links with apply=true; an update links only for the Connect
                 // step, and neither links while applyErrors() holds any entries.
-                bool apply = (action == DataDrivenConfigurationController.ApplyConfigurationAction.NewDevice);
+                bool apply = action == DataDrivenConfigurationController.ApplyConfigurationAction.NewDevice;
                 if((apply || (action == DataDrivenConfigurationController.ApplyConfigurationAction.UpdateChanges
                     && stepId == "Connect")) && applyErrors().Count == 0)
                     linkHubitat(apply); }
@@ -233,7 +233,7 @@ namespace SOLNOTEC.SDK.Hubitat.Platform
         private bool inCallback()
         {
             onConsole?.Invoke($"Hubitat.{nameof(inCallback)}, Thread.ManagedThreadId={linkThreadId}");
-            return (Thread.CurrentThread.ManagedThreadId == linkThreadId); }
+            return Thread.CurrentThread.ManagedThreadId == linkThreadId; }
         private void whenInCallback(Action b, string message)
         {
             onConsole?.Invoke($"{nameof(whenInCallback)}, message='{message}'.");
