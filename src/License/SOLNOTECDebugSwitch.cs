@@ -111,9 +111,9 @@ namespace SOLNOTEC.License
             clientFlag = new SOLNOTECFileFlag(SOLNOTECLicenseFiles.dummyDirectory, SOLNOTECLicenseFiles.debug_CLIENT);
             foreach (SOLNOTECFileFlag flag in new SOLNOTECFileFlag[] { assemblyFlag, clientFlag })
             {
-                // Flag errors are forwarded through application, and a flag change goes to the
+                // Flag errors are forwarded through flagException, and a flag change goes to the
                 // bool overload, which ignores the value and recomputes from all sources.
-                flag.onException = application;
+                flag.onException = flagException;
                 flag.onChanged = onFlagChange;
                 flag.Start();
             }
@@ -123,9 +123,8 @@ namespace SOLNOTEC.License
             }
             polling = new SOLNOTECPolling();
             polling.lowPriority = false;
-            // Poller errors go to the (string, Exception) overload, which forwards them to
-            // onException.
-            polling.onException = onFlagChange;
+            // Poller errors go to pollingException, which forwards them to onException.
+            polling.onException = pollingException;
             polling.onTimedout = onPollAlsoOn;
             polling.Start(30);
             // Polls once at once, so a true alsoOn takes effect without waiting for the first
@@ -203,15 +202,15 @@ namespace SOLNOTEC.License
         private void startLogger()
         {
             Logger.Start();
-            // Logger messages are routed to the string overload, which prints them with the module
+            // Logger messages are routed to loggerMessage, which prints them with the module
             // prefix, and only when no handler was set before.
             if (Logger.displayMessage == null)
             {
-                Logger.displayMessage = onFlagChange;
+                Logger.displayMessage = loggerMessage;
             }
         }
 
-        private void application(string where, Exception exception)
+        private void flagException(string where, Exception exception)
         {
             if (onException != null)
             {
@@ -224,7 +223,7 @@ namespace SOLNOTEC.License
             onFlagChange();
         }
 
-        private void onFlagChange(string f, Exception e)
+        private void pollingException(string f, Exception e)
         {
             if (onException != null)
             {
@@ -232,7 +231,7 @@ namespace SOLNOTEC.License
             }
         }
 
-        private void onFlagChange(string message)
+        private void loggerMessage(string message)
         {
             CrestronConsole.PrintLine(module + "\u003a" + message);
         }
