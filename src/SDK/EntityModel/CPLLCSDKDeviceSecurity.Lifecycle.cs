@@ -154,7 +154,7 @@ namespace SOLNOTEC.SDK.EntityModel
 			_screen?.retrieveAttributes();
 			_enableDisable?.retrieveAttributes();
 			enableDisableUI(_enableDisable?.State ?? true);
-			_armingModeRestore = _code ? (inOwner().nd.getString(ioCode) ?? string.Empty).Trim() : string.Empty;
+			_armingCode = _code ? (inOwner().nd.getString(ioCode) ?? string.Empty).Trim() : string.Empty;
 			_dropModes.retrieveAttributes(inDevice().isAvailable ? armingModeCurrent() : string.Empty);
 			_changeEvent?.Reset();
 			update();
@@ -241,45 +241,45 @@ namespace SOLNOTEC.SDK.EntityModel
 		private List<string> availableModesBuild()
 		{
 			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetAvailableArmingModes);
-			var bret = new List<string>();
-			var ass = inDevice().Capabilities.securitySystem;
-			if (ass == null)
+			var modes = new List<string>();
+			var system = inDevice().Capabilities.securitySystem;
+			if (system == null)
 			{
-				return bret;
+				return modes;
 			}
-			var opr = ass.hasSupportedArmingOperations ? ass.supportedArmingOperations ?? new List<SOLNOTECSecuritySystemArmingOperation>() : new List<SOLNOTECSecuritySystemArmingOperation>();
-			if (opr.Count == 0)
+			var supported = system.hasSupportedArmingOperations ? system.supportedArmingOperations ?? new List<SOLNOTECSecuritySystemArmingOperation>() : new List<SOLNOTECSecuritySystemArmingOperation>();
+			if (supported.Count == 0)
 			{
-				bret.Add(cDisarmed);
-				bret.Add(cAway);
-				bret.Add(cStay);
+				modes.Add(cDisarmed);
+				modes.Add(cAway);
+				modes.Add(cStay);
 			}
 			else
 			{
-				if (opr.Contains(SOLNOTECSecuritySystemArmingOperation.Disarm))
+				if (supported.Contains(SOLNOTECSecuritySystemArmingOperation.Disarm))
 				{
-					bret.Add(cDisarmed);
+					modes.Add(cDisarmed);
 				}
-				if (opr.Any(p => _away.Contains(p)))
+				if (supported.Any(p => _away.Contains(p)))
 				{
-					bret.Add(cAway);
+					modes.Add(cAway);
 				}
-				if (opr.Any(p => _stay.Contains(p)))
+				if (supported.Any(p => _stay.Contains(p)))
 				{
-					bret.Add(cStay);
+					modes.Add(cStay);
 				}
 			}
-			if (ass.hasSetCustomArmingMode && ass.customArmingOperations != null)
+			if (system.hasSetCustomArmingMode && system.customArmingOperations != null)
 			{
-				foreach (var cst in ass.customArmingOperations)
+				foreach (var custom in system.customArmingOperations)
 				{
-					if (!string.IsNullOrWhiteSpace(cst) && !bret.Contains(cst))
+					if (!string.IsNullOrWhiteSpace(custom) && !modes.Contains(custom))
 					{
-						bret.Add(cst);
+						modes.Add(custom);
 					}
 				}
 			}
-			return bret;
+			return modes;
 		}
 
 		/// <summary>
@@ -290,12 +290,12 @@ namespace SOLNOTEC.SDK.EntityModel
 		private string armingModeCurrent()
 		{
 			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetCurrentArmingMode);
-			var ass = inDevice().Capabilities.securitySystem;
-			if (ass == null || !ass.hasArmingMode)
+			var system = inDevice().Capabilities.securitySystem;
+			if (system == null || !system.hasArmingMode)
 			{
 				return string.Empty;
 			}
-			switch (ass.armingMode)
+			switch (system.armingMode)
 			{
 				case SOLNOTECSecuritySystemArmingMode.Disarmed:
 					return cDisarmed;
@@ -306,7 +306,7 @@ namespace SOLNOTEC.SDK.EntityModel
 				case SOLNOTECSecuritySystemArmingMode.ForceStay:
 					return cStay;
 				default:
-					return ass.customArmingMode ?? string.Empty;
+					return system.customArmingMode ?? string.Empty;
 			}
 		}
 
@@ -318,16 +318,16 @@ namespace SOLNOTEC.SDK.EntityModel
 		private SOLNOTECSecuritySystemArmingOperation operationGet(SOLNOTECSecuritySystemArmingOperation[] operations)
 		{
 			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cGetAvailableArmingOperation, SOLNOTECAppConstants.cPage, inDevice().Name, operations[0]));
-			var opr = inDevice().Capabilities.securitySystem?.supportedArmingOperations;
-			if (opr == null || opr.Count == 0)
+			var supported = inDevice().Capabilities.securitySystem?.supportedArmingOperations;
+			if (supported == null || supported.Count == 0)
 			{
 				return operations[0];
 			}
-			foreach (var op1 in operations)
+			foreach (var operation in operations)
 			{
-				if (opr.Contains(op1))
+				if (supported.Contains(operation))
 				{
-					return op1;
+					return operation;
 				}
 			}
 			return operations[0];
@@ -336,10 +336,10 @@ namespace SOLNOTEC.SDK.EntityModel
 		private void putArmingMode(string armingMode)
 		{
 			// The code is logged only as a mask.
-			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cArming + armingMode + SOLNOTECAppConstants.cCode + (string.IsNullOrEmpty(_armingModeRestore) ? string.Empty : "****"));
-			var ass = inDevice().Capabilities.securitySystem;
-			var pin = string.IsNullOrEmpty(_armingModeRestore) ? null : _armingModeRestore;
-			if (ass == null)
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cArming + armingMode + SOLNOTECAppConstants.cCode + (string.IsNullOrEmpty(_armingCode) ? string.Empty : "****"));
+			var system = inDevice().Capabilities.securitySystem;
+			var pin = string.IsNullOrEmpty(_armingCode) ? null : _armingCode;
+			if (system == null)
 			{
 				return;
 			}
@@ -350,21 +350,21 @@ namespace SOLNOTEC.SDK.EntityModel
 				// left for the timer to resolve.
 				if (armingMode == cDisarmed || armingMode == cAway || armingMode == cStay)
 				{
-					var opr = armingMode == cDisarmed ? SOLNOTECSecuritySystemArmingOperation.Disarm : operationGet(armingMode == cAway ? _away : _stay);
-					if (ass.onSetArmingMode == null)
+					var operation = armingMode == cDisarmed ? SOLNOTECSecuritySystemArmingOperation.Disarm : operationGet(armingMode == cAway ? _away : _stay);
+					if (system.onSetArmingMode == null)
 					{
-						onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cArmingOperationNull, SOLNOTECAppConstants.cPage, inDevice().Name, opr));
+						onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cArmingOperationNull, SOLNOTECAppConstants.cPage, inDevice().Name, operation));
 						return;
 					}
-					ass.onSetArmingMode(opr, pin);
+					system.onSetArmingMode(operation, pin);
 					return;
 				}
-				if (ass.onSetCustomArmingMode == null)
+				if (system.onSetCustomArmingMode == null)
 				{
 					onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cArming + armingMode + SOLNOTECAppConstants.cArmingModeNull);
 					return;
 				}
-				ass.onSetCustomArmingMode(armingMode, pin);
+				system.onSetCustomArmingMode(armingMode, pin);
 			}
 			catch (Exception ex) { onException?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cArming + armingMode, ex); }
 		}
@@ -401,8 +401,8 @@ namespace SOLNOTEC.SDK.EntityModel
 			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cPendingExpiration);
 			try
 			{
-				var ass = inDevice().Capabilities.securitySystem;
-				var exitDelayActive = ass != null && ass.hasIsExitDelayActive && ass.isExitDelayActive;
+				var system = inDevice().Capabilities.securitySystem;
+				var exitDelayActive = system != null && system.hasIsExitDelayActive && system.isExitDelayActive;
 				var cur = inDevice().isAvailable ? armingModeCurrent() : string.Empty;
 				string pend;
 				lock (_lockUI)
@@ -500,12 +500,12 @@ namespace SOLNOTEC.SDK.EntityModel
 		private bool isAlarmActive()
 		{
 			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetAlarmActive);
-			var ass = inDevice().Capabilities.securitySystem;
-			if (ass == null)
+			var system = inDevice().Capabilities.securitySystem;
+			if (system == null)
 			{
 				return false;
 			}
-			return (ass.hasIsAlarmActive && ass.isAlarmActive) || (ass.hasIsBurglarAlarmActive && ass.isBurglarAlarmActive) || (ass.hasIsFireAlarmActive && ass.isFireAlarmActive) || (ass.hasIsMedicalAlarmActive && ass.isMedicalAlarmActive) || (ass.hasIsTamperAlarmActive && ass.isTamperAlarmActive);
+			return (system.hasIsAlarmActive && system.isAlarmActive) || (system.hasIsBurglarAlarmActive && system.isBurglarAlarmActive) || (system.hasIsFireAlarmActive && system.isFireAlarmActive) || (system.hasIsMedicalAlarmActive && system.isMedicalAlarmActive) || (system.hasIsTamperAlarmActive && system.isTamperAlarmActive);
 		}
 
 		/// <summary>
@@ -516,7 +516,7 @@ namespace SOLNOTEC.SDK.EntityModel
 		private string iconState()
 		{
 			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cGetState);
-			var ass = inDevice().Capabilities.securitySystem;
+			var system = inDevice().Capabilities.securitySystem;
 			if (!inDevice().isAvailable)
 			{
 				return SOLNOTECAttributes.iconFalse;
@@ -525,11 +525,11 @@ namespace SOLNOTEC.SDK.EntityModel
 			{
 				return SOLNOTECLibraryIcons.Alarm10;
 			}
-			if (ass != null && ass.hasIsEntryDelayActive && ass.isEntryDelayActive)
+			if (system != null && system.hasIsEntryDelayActive && system.isEntryDelayActive)
 			{
 				return SOLNOTECLibraryIcons.EntryDelay_10;
 			}
-			if (ass != null && ass.hasIsExitDelayActive && ass.isExitDelayActive)
+			if (system != null && system.hasIsExitDelayActive && system.isExitDelayActive)
 			{
 				return SOLNOTECLibraryIcons.ExitDelay;
 			}
@@ -554,12 +554,12 @@ namespace SOLNOTEC.SDK.EntityModel
 		public void enableDisableUI(bool state)
 		{
 			onConsole?.Invoke(string.Format(SOLNOTECAppConstants.cEnableDisableUI, SOLNOTECAppConstants.cPage, inDevice().Name, state));
-			var cnt = state ? uiPageLink() : uiPageDisabled();
-			var tiu = state ? string.Empty : SOLNOTECAppConstants.cDisabled;
+			var content = state ? uiPageLink() : uiPageDisabled();
+			var title = state ? string.Empty : SOLNOTECAppConstants.cDisabled;
 			using (inOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
 			{
-				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueContent]).Value = cnt;
-				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueTitle]).Value = tiu;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueContent]).Value = content;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueTitle]).Value = title;
 			}
 			updateAttributes(state);
 		}
@@ -586,15 +586,15 @@ namespace SOLNOTEC.SDK.EntityModel
 		/// </summary>
 		private void updateAttributes(bool state)
 		{
-			var ico = state ? iconState() : SOLNOTECAttributes.iconFalse;
-			var ico1 = !inDevice().isAvailable ? inSettings().iconOpen : isAlarmActive() ? SOLNOTECLibraryIcons.Alarm10 : armingModeCurrent() == cDisarmed ? inSettings().iconOpen : inSettings().iconClose;
-			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cUpdateAttributes + ico + SOLNOTECAppConstants.cIcon + ico1);
+			var quickIcon = state ? iconState() : SOLNOTECAttributes.iconFalse;
+			var mainIcon = !inDevice().isAvailable ? inSettings().iconOpen : isAlarmActive() ? SOLNOTECLibraryIcons.Alarm10 : armingModeCurrent() == cDisarmed ? inSettings().iconOpen : inSettings().iconClose;
+			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cUpdateAttributes + quickIcon + SOLNOTECAppConstants.cIcon + mainIcon);
 			using (inOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
 			{
-				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECInterface.ipValueIcon]).Value = ico1;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECInterface.ipValueIcon]).Value = mainIcon;
 				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueTitle1]).Value = inSettings().uiTitle;
-				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueQuick]).Value = ico;
-				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueQuickDouble]).Value = ico;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueQuick]).Value = quickIcon;
+				((SOLNOTECProperty<string>)inOwner().Properties[SOLNOTECAttributes.atValueQuickDouble]).Value = quickIcon;
 			}
 		}
 
@@ -614,16 +614,16 @@ namespace SOLNOTEC.SDK.EntityModel
 			try
 			{
 				updateAvailableModes();
-				var ava = inDevice().isAvailable;
+				var available = inDevice().isAvailable;
 				using (inOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
 				{
-					((SOLNOTECProperty<bool>)inOwner().Properties[SOLNOTECAttributes.atValueAvailable]).Value = ava;
-					var arm = armingModeCurrent();
-					if (ava && arm.Length > 0 && pendingOk(arm))
+					((SOLNOTECProperty<bool>)inOwner().Properties[SOLNOTECAttributes.atValueAvailable]).Value = available;
+					var current = armingModeCurrent();
+					if (available && current.Length > 0 && pendingOk(current))
 					{
-						_dropModes.setValue(arm);
+						_dropModes.setValue(current);
 					}
-					_dropModes.updateUI(true, ava);
+					_dropModes.updateUI(true, available);
 					_textList.setLines(uiTextLines());
 				}
 				updateAttributes(_enableDisable?.State ?? true);
@@ -640,47 +640,47 @@ namespace SOLNOTEC.SDK.EntityModel
 		private System.Collections.Generic.List<string> uiTextLines()
 		{
 			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cUpdateText);
-			var r = new System.Collections.Generic.List<string>();
-			var ass = inDevice().Capabilities.securitySystem;
-			r.Add(SOLNOTECAppConstants.cState + iconState());
-			if (ass != null && inDevice().isAvailable)
+			var lines = new System.Collections.Generic.List<string>();
+			var system = inDevice().Capabilities.securitySystem;
+			lines.Add(SOLNOTECAppConstants.cState + iconState());
+			if (system != null && inDevice().isAvailable)
 			{
-				if (ass.hasIsReady)
+				if (system.hasIsReady)
 				{
-					r.Add(ass.isReady ? SOLNOTECAppConstants.cReady : SOLNOTECAppConstants.cNotReady);
+					lines.Add(system.isReady ? SOLNOTECAppConstants.cReady : SOLNOTECAppConstants.cNotReady);
 				}
-				if (ass.hasIsBurglarAlarmActive && ass.isBurglarAlarmActive)
+				if (system.hasIsBurglarAlarmActive && system.isBurglarAlarmActive)
 				{
-					r.Add(SOLNOTECAppConstants.cAlarmActiveBurglar);
+					lines.Add(SOLNOTECAppConstants.cAlarmActiveBurglar);
 				}
-				if (ass.hasIsFireAlarmActive && ass.isFireAlarmActive)
+				if (system.hasIsFireAlarmActive && system.isFireAlarmActive)
 				{
-					r.Add(SOLNOTECAppConstants.cAlarmActiveFire);
+					lines.Add(SOLNOTECAppConstants.cAlarmActiveFire);
 				}
-				if (ass.hasIsMedicalAlarmActive && ass.isMedicalAlarmActive)
+				if (system.hasIsMedicalAlarmActive && system.isMedicalAlarmActive)
 				{
-					r.Add(SOLNOTECAppConstants.cAlarmActiveMedical);
+					lines.Add(SOLNOTECAppConstants.cAlarmActiveMedical);
 				}
-				if (ass.hasIsTamperAlarmActive && ass.isTamperAlarmActive)
+				if (system.hasIsTamperAlarmActive && system.isTamperAlarmActive)
 				{
-					r.Add(SOLNOTECAppConstants.cAlarmActiveTamper);
+					lines.Add(SOLNOTECAppConstants.cAlarmActiveTamper);
 				}
-				if (ass.hasIsPowerFailure && ass.isPowerFailure)
+				if (system.hasIsPowerFailure && system.isPowerFailure)
 				{
-					r.Add(SOLNOTECAppConstants.cPowerFailure);
+					lines.Add(SOLNOTECAppConstants.cPowerFailure);
 				}
-				if (ass.hasIsTelcoFailure && ass.isTelcoFailure)
+				if (system.hasIsTelcoFailure && system.isTelcoFailure)
 				{
-					r.Add(SOLNOTECAppConstants.cTelcoFailure);
+					lines.Add(SOLNOTECAppConstants.cTelcoFailure);
 				}
-				r.AddRange(uiTextHealth());
+				lines.AddRange(uiTextHealth());
 			}
-			var man = (inDevice().Manufacturer + SOLNOTECAppConstants.cUIModelComa + inDevice().Model).Trim();
-			if (man.Length > 0)
+			var makeAndModel = (inDevice().Manufacturer + SOLNOTECAppConstants.cUIModelComa + inDevice().Model).Trim();
+			if (makeAndModel.Length > 0)
 			{
-				r.Add(man);
+				lines.Add(makeAndModel);
 			}
-			return r;
+			return lines;
 		}
 
 		/// <summary>
@@ -688,17 +688,17 @@ namespace SOLNOTEC.SDK.EntityModel
 		/// </summary>
 		private List<string> uiTextHealth()
 		{
-			var r = new List<string>();
-			var ass = inDevice().Capabilities.securitySystem;
-			if (ass.hasIsExitDelayActive && ass.isExitDelayActive)
+			var lines = new List<string>();
+			var system = inDevice().Capabilities.securitySystem;
+			if (system.hasIsExitDelayActive && system.isExitDelayActive)
 			{
-				r.Add("Exit Delay");
+				lines.Add("Exit Delay");
 			}
-			if (ass.hasIsEntryDelayActive && ass.isEntryDelayActive)
+			if (system.hasIsEntryDelayActive && system.isEntryDelayActive)
 			{
-				r.Add("Entry Delay");
+				lines.Add("Entry Delay");
 			}
-			return r;
+			return lines;
 		}
 
 		private void changeEventUpdate()

@@ -53,13 +53,13 @@ namespace SOLNOTEC.SDK.EntityModel
 		private SOLNOTECChangeEvent _changeEvent;
 		/// <summary>
 		/// When true, establishAttributes adds the ioCode string attribute and RetrieveAttributes
-		/// reads the arming code from it into _armingModeRestore.
+		/// reads the arming code from it into _armingCode.
 		/// </summary>
 		private readonly bool _code;
 		/// <summary>
 		/// Sent as the code with every arming request. When empty, the request passes null instead.
 		/// </summary>
-		private string _armingModeRestore;
+		private string _armingCode;
 		private bool _availableModesReady;
 		private bool _onValueChangedReady;
 		private readonly object _lockUI = new object();
