@@ -36,9 +36,9 @@ namespace SOLNOTEC.SDK
         public static string uiButtonGroupEnd(int indent) => pad(indent) + "</buttonGroup>\n";
 
         /// <summary>
-        /// Closes the markup, with a footer line when text is not empty.
+        /// Closes the markup, with a footer line when footer is not empty.
         /// </summary>
-        public static string uiFooter(string text) => (string.IsNullOrEmpty(text) ? string.Empty : $"<footer>{CPLLCSDKUIX.text(text)}</footer>\n") + "</ui>\n";
+        public static string uiFooter(string footer) => (string.IsNullOrEmpty(footer) ? string.Empty : $"<footer>{text(footer)}</footer>\n") + "</ui>\n";
 
         private static string pad(int indent) => new string(' ', Math.Max(0, indent));
 

@@ -63,7 +63,7 @@ namespace SOLNOTEC.SDK
         public bool hasHome { get; set; }
         public bool hasRoom { get; set; } = true;
         public bool hasTileOnly { get; set; }
-        public string iconOpen { get; set; } = "iconOpen";
+        public string iconOpen { get; set; } = SOLNOTECAttributes.iconOpen;
         public string iconClose { get; set; } = "iconClose";
         /// <summary>A list keeps its last choice across restarts.</summary>
         public bool useSaveState { get; set; } = true;

@@ -18,9 +18,9 @@ namespace SOLNOTEC.SDK.Extension
         /// <summary>The button names; replaced whole, never changed in place.</summary>
         protected List<string> names = new List<string>();
 
-        public CPLLCSDKExtensionUIButtonList(ICPLLCOwner panel, string coverType, int order, string item, int number)
+        public CPLLCSDKExtensionUIButtonList(ICPLLCOwner owner, string coverType, int order, string item, int number)
         {
-            owner = panel;
+            this.owner = owner;
             this.item = item;
         }
 

@@ -62,12 +62,12 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void showValue(string value) => setValue(value);
 
-        public void initializeUI(string name)
+        public void initializeUI(string label)
         {
-            label = name;
-            owner.Base.show(this.name, value);
-            owner.Base.show(this.name + cChoices, string.Join("|", choices));
-            owner.Base.show(this.name + cEnabled, enabled);
+            this.label = label;
+            owner.Base.show(name, value);
+            owner.Base.show(name + cChoices, string.Join("|", choices));
+            owner.Base.show(name + cEnabled, enabled);
         }
 
         public void updateUI(bool enabled, bool available)

@@ -6,7 +6,7 @@ namespace SOLNOTEC.SDK.Extension
 {
     public class CPLLCSDKExtensionUIListInterlock : CPLLCSDKExtensionUIButtonList
     {
-        public CPLLCSDKExtensionUIListInterlock(ICPLLCOwner panel, string coverType, int order, string item, int number) : base(panel, coverType, order, item, number)
+        public CPLLCSDKExtensionUIListInterlock(ICPLLCOwner owner, string coverType, int order, string item, int number) : base(owner, coverType, order, item, number)
         {
         }
 

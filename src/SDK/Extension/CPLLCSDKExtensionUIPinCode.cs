@@ -86,7 +86,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void initializeUI() => owner.Base.show(atPinLocked, locked);
 
-        public void updateUI(bool a, bool b) => owner.Base.show(atPinLocked, locked);
+        public void updateUI(bool enabled, bool available) => owner.Base.show(atPinLocked, locked);
 
         /// <summary>
         /// The PIN entry: empty when no PIN is configured.
