@@ -248,7 +248,7 @@ namespace SOLNOTEC.Devices
             heat.value = temp;
             // The value is sent as text with one decimal in the invariant culture, for example 21
             // becomes "21.0".
-            Owner.command(this, "s\u0065\u0074\u0048\u0065\u0061\u0074\u0069\u006e\u0067\u0053\u0065\u0074\u0070\u006f\u0069\u006e\u0074", HubitatThermostat.celsius(temp));
+            Owner.command(this, "s\u0065\u0074\u0048\u0065\u0061\u0074\u0069\u006e\u0067\u0053\u0065\u0074\u0070\u006f\u0069\u006e\u0074", setpointText(temp));
         }
 
         public override void setCoolTemp(double temp)
@@ -258,7 +258,7 @@ namespace SOLNOTEC.Devices
                 onConsole("\u0048\u0054\u003a\u0073\u0065\u0074\u0043\u006f\u006f\u006c\u0054\u0065\u006d\u0070" + ID + "\u0020" + temp + "\u0020\u003d\u003d\u003d");
             }
             cool.value = temp;
-            Owner.command(this, "s\u0065\u0074\u0043\u006f\u006f\u006c\u0069\u006e\u0067\u0053\u0065\u0074\u0070\u006f\u0069\u006e\u0074", HubitatThermostat.celsius(temp));
+            Owner.command(this, "s\u0065\u0074\u0043\u006f\u006f\u006c\u0069\u006e\u0067\u0053\u0065\u0074\u0070\u006f\u0069\u006e\u0074", setpointText(temp));
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace SOLNOTEC.Devices
             setCoolTemp(temp + half);
         }
 
-        private static string celsius(double c)
+        private static string setpointText(double c)
         {
             return c.ToString("\u0046\u0031", CultureInfo.InvariantCulture);
         }

@@ -34,7 +34,7 @@ namespace SOLNOTEC.SDK.Device
         protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
             // Logs only the device name and item.
-            onConsole?.Invoke(string.Format("List[{0}].{1}", GetDevice().Name, item, number));
+            onConsole?.Invoke(string.Format("List[{0}].{1}", GetDevice().Name, item));
 
             // Current and setMode work only with this concrete type. Any other list here would
             // make Current return an empty string and setMode do nothing.

@@ -120,7 +120,7 @@ namespace SOLNOTEC.SDK.Platform
             _APPLIANCE().onException = onException;
             _APPLIANCE().Link(); }
 
-        #region IPairedDevice2 Interface
+        #region CPLLCSDKPlatformExtension overrides
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             onConsole?.Invoke($"{nameof(CPLLCSDKPairedAppliance)}.{nameof(ApplyConfigurationItems)} for '{_DEVICE().Name}', action={action}, stepId={stepId}");

@@ -86,7 +86,7 @@ namespace SOLNOTEC.SDK.Platform
             _SENSOR().onConsole = toConsole;
             _SENSOR().onException = onException;
             _SENSOR().Link(); }
-        #region IPairedDevice2 Interface
+        #region CPLLCSDKPlatformExtension overrides
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             onConsole?.Invoke($"{nameof(CPLLCSDKPairedBinarySensor)}.{nameof(ApplyConfigurationItems)} for '{_DEVICE().Name}', action={action}, stepId={stepId}");
