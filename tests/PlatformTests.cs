@@ -263,7 +263,7 @@ namespace Tests
             h.Hub.SetAttribute("14", "smoke", "detected");
             Host.Until(() => h.Value("14", "on") is true && changed == "On");
             smoke.setDisplay("On Text", "Smoke");
-            Assert.Equal("Smoke", smoke.nd.getString("On Text"));
+            Assert.Equal("Smoke", smoke.configuration.getString("On Text"));
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace SOLNOTEC.SDK
         bool initializing { get; }
         bool isLicensed { get; }
         bool isEnabled { get; set; }
-        CPLLCIO nd { get; }
+        CPLLCIO configuration { get; }
         BaseDriverEntity Entity { get; }
 
         /// <summary>

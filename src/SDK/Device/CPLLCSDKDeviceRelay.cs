@@ -33,14 +33,14 @@ namespace SOLNOTEC.SDK.Device
         public void Link()
         {
             onConsole?.Invoke($"DeviceRelay.Link {relay.Name}");
-            owner.nd.addString("textOn", "On Text", "Shown while on", textOn, false);
-            owner.nd.addString("textOff", "Off Text", "Shown while off", textOff, false);
+            owner.configuration.addString("textOn", "On Text", "Shown while on", textOn, false);
+            owner.configuration.addString("textOff", "Off Text", "Shown while off", textOff, false);
         }
 
         public void RetrieveAttributes()
         {
-            textOn = owner.nd.getString("textOn") ?? textOn;
-            textOff = owner.nd.getString("textOff") ?? textOff;
+            textOn = owner.configuration.getString("textOn") ?? textOn;
+            textOff = owner.configuration.getString("textOff") ?? textOff;
         }
 
         public void establishActions()

@@ -134,7 +134,7 @@ namespace SOLNOTEC.SDK.EntityModel
 				_enableDisable?.establishAttributes();
 				if (_code)
 				{
-					inOwner().nd.addString(ioCode, SOLNOTECTelemetry.ioCode, null, string.Empty, false);
+					inOwner().configuration.addString(ioCode, SOLNOTECTelemetry.ioCode, null, string.Empty, false);
 				}
 				addAttributes?.Invoke();
 				inOwner().endExtension(func);
@@ -154,7 +154,7 @@ namespace SOLNOTEC.SDK.EntityModel
 			_screen?.retrieveAttributes();
 			_enableDisable?.retrieveAttributes();
 			enableDisableUI(_enableDisable?.State ?? true);
-			_armingCode = _code ? (inOwner().nd.getString(ioCode) ?? string.Empty).Trim() : string.Empty;
+			_armingCode = _code ? (inOwner().configuration.getString(ioCode) ?? string.Empty).Trim() : string.Empty;
 			_dropModes.retrieveAttributes(inDevice().isAvailable ? armingModeCurrent() : string.Empty);
 			_changeEvent?.Reset();
 			update();

@@ -90,7 +90,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void establishAttributes()
         {
-            if (hasSave) owner.nd.addString(name, name, "Last choice", string.Empty, false);
+            if (hasSave) owner.configuration.addString(name, name, "Last choice", string.Empty, false);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void retrieveAttributes(string value)
         {
-            string? saved = hasSave ? owner.nd.getString(name) : null;
+            string? saved = hasSave ? owner.configuration.getString(name) : null;
             setValue(string.IsNullOrEmpty(saved) ? value : saved);
         }
 
@@ -142,7 +142,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"{name}.choose {choice}");
             if (!choices.Contains(choice)) return;
             setValue(choice);
-            if (hasSave) owner.nd.take(new Dictionary<string, DriverEntityValue?> { [name] = choice });
+            if (hasSave) owner.configuration.take(new Dictionary<string, DriverEntityValue?> { [name] = choice });
             if (hasChoiceEvents) owner.Entity.RaiseEvent(SequenceName + "." + choice, choice);
             onValueChanged?.Invoke(choice);
         }

@@ -30,7 +30,7 @@ namespace SOLNOTEC.SDK.Extension
         public void establishAttributes()
         {
             onConsole?.Invoke($"{name}.establishAttributes");
-            owner.nd.addString(name, "Enabled", "The page is enabled (true or false)", "true", false);
+            owner.configuration.addString(name, "Enabled", "The page is enabled (true or false)", "true", false);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void retrieveAttributes()
         {
-            if (bool.TryParse(owner.nd.getString(name), out bool value)) State = value;
+            if (bool.TryParse(owner.configuration.getString(name), out bool value)) State = value;
             onConsole?.Invoke($"{name}.retrieveAttributes {State}");
         }
 

@@ -47,11 +47,11 @@ namespace SOLNOTEC.SDK.Extension
 
         public void Link(bool isTesting) => onConsole?.Invoke($"Pin.{device.Name}.Link isTesting={isTesting}");
 
-        public void establishAttributes() => owner.nd.addString(ioPinCode, "PIN Code", "Code that unlocks the page; blank for none", string.Empty, false);
+        public void establishAttributes() => owner.configuration.addString(ioPinCode, "PIN Code", "Code that unlocks the page; blank for none", string.Empty, false);
 
         public void retrieveAttributes()
         {
-            pin = (owner.nd.getString(ioPinCode) ?? string.Empty).Trim();
+            pin = (owner.configuration.getString(ioPinCode) ?? string.Empty).Trim();
             onConsole?.Invoke($"Pin.{device.Name}.retrieveAttributes hasPinCode={hasPinCode}");
         }
 

@@ -28,12 +28,12 @@ namespace SOLNOTEC.SDK.Extension
         public void establishAttributes()
         {
             onConsole?.Invoke($"Screen.{device.Name}.establishAttributes");
-            owner.nd.addString(ioTitle, "Page Title", "Title shown on the page", device.Name, false);
+            owner.configuration.addString(ioTitle, "Page Title", "Title shown on the page", device.Name, false);
         }
 
         public void retrieveAttributes()
         {
-            string? title = owner.nd.getString(ioTitle);
+            string? title = owner.configuration.getString(ioTitle);
             if (!string.IsNullOrWhiteSpace(title)) settings.uiTitle = title.Trim();
             onConsole?.Invoke($"Screen.{device.Name}.retrieveAttributes {settings.uiTitle}");
         }

@@ -142,12 +142,12 @@ namespace SOLNOTEC.SDK.Platform
             string[] item = liveTexts.FirstOrDefault(m => m[0] == title);
             if(item == null) return;
             item[2] = text ?? string.Empty;
-            nd?.setLive(item[0], item[2]); }
+            configuration?.setLive(item[0], item[2]); }
 
         private void _setLiveTexts()
         {
             onConsole?.Invoke($"{nameof(CPLLCSDKPairedBinarySensor)}.({_DEVICE()?.Name}).{nameof(_setLiveTexts)} count={liveTexts.Count}...");
 
-            // Resends every stored title and text; nothing is sent while nd is null.
-            foreach(string[] title in liveTexts) nd?.setLive(title[0], title[2]); } } }
+            // Resends every stored title and text; nothing is sent while configuration is null.
+            foreach(string[] title in liveTexts) configuration?.setLive(title[0], title[2]); } } }
     #endregion

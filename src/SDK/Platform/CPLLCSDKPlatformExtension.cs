@@ -49,8 +49,8 @@ namespace SOLNOTEC.SDK.Platform
             UxCategory = category;
             Settings.isTesting = testing;
             Settings.uiTitle = device.Name;
-            nd = new CPLLCIO(platform.creationArgs(), platform.implementationResources());
-            ConfigurationController = new DelegateDataDrivenConfigurationController(nd.Args, ApplyConfigurationItems);
+            configuration = new CPLLCIO(platform.creationArgs(), platform.implementationResources());
+            ConfigurationController = new DelegateDataDrivenConfigurationController(configuration.Args, ApplyConfigurationItems);
         }
 
         public string UxCategory { get; protected set; }
@@ -64,7 +64,7 @@ namespace SOLNOTEC.SDK.Platform
         public bool initializing { get; private set; } = true;
         public bool isLicensed => platform.isLicensed;
         public bool isEnabled { get; set; }
-        public CPLLCIO nd { get; }
+        public CPLLCIO configuration { get; }
         public BaseDriverEntity Entity => this;
         /// <summary>Through it the host applies this device's own configuration items.</summary>
         public DataDrivenConfigurationController ConfigurationController { get; private set; }
@@ -79,14 +79,14 @@ namespace SOLNOTEC.SDK.Platform
         public void beginExtension(bool reset)
         {
             toConsole($"{_name}.beginExtension({reset})");
-            if (reset) nd.clear();
+            if (reset) configuration.clear();
         }
 
         public void endExtension(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func)
         {
             toConsole($"{_name}.endExtension");
-            CPLLCIO.fillIn(nd.Args.Definition.Items);
-            ConfigurationController = new DelegateDataDrivenConfigurationController(nd.Args, func);
+            CPLLCIO.fillIn(configuration.Args.Definition.Items);
+            ConfigurationController = new DelegateDataDrivenConfigurationController(configuration.Args, func);
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace SOLNOTEC.SDK.Platform
         protected virtual ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             eDict.Clear();
-            nd.take(values);
+            configuration.take(values);
             return handleApplyConfigurationItemsReturn();
         }
 
