@@ -637,10 +637,10 @@ namespace SOLNOTEC.SDK.EntityModel
 		/// and the device is available. The manufacturer and model line is added when the combined,
 		/// trimmed text is not empty.
 		/// </summary>
-		private System.Collections.Generic.List<string> uiTextLines()
+		private List<string> uiTextLines()
 		{
 			onConsole?.Invoke(SOLNOTECAppConstants.cPage + inDevice().Name + SOLNOTECAppConstants.cUpdateText);
-			var lines = new System.Collections.Generic.List<string>();
+			var lines = new List<string>();
 			var system = inDevice().Capabilities.securitySystem;
 			lines.Add(SOLNOTECAppConstants.cState + iconState());
 			if (system != null && inDevice().isAvailable)
