@@ -162,16 +162,16 @@ namespace SOLNOTEC.Devices
             {
                 String sound = State.get("sound");
                 // Any sound value other than "off" counts as on.
-                return sound == null ? (bool?)null : sound != "off";
+                return sound == null ? null : sound != "off";
             }
-            String attribute = (isValve
+            String attribute = isValve
                 ? State.get("valve")
-                : State.get("switch"));
+                : State.get("switch");
             // For a valve only "open" is on, and for a switch only "on" is on. Other values read
             // as off; for example, a valve reporting "opening" shows as off.
             return attribute == null
-                ? (bool?)null
-                : (isValve ? attribute == "open" : attribute == "on");
+                ? null
+                : isValve ? attribute == "open" : attribute == "on";
         }
 
         /// <summary>

@@ -202,7 +202,7 @@ namespace SOLNOTEC.Devices
             string value = State.get(Attribute);
             // Only an exact match counts as on. For the motion row, "active" gives true,
             // "inactive" gives false, and a missing attribute gives null.
-            return value == null ? (bool?)null : value == OnValue;
+            return value == null ? null : value == OnValue;
         }
     }
 }

@@ -46,7 +46,7 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// Falls back to Name when Label is null or empty.
         /// </summary>
-        public string DisplayName { get { return (String.IsNullOrEmpty(Label) ? Name : Label); } }
+        public string DisplayName { get { return String.IsNullOrEmpty(Label) ? Name : Label; } }
 
         public override string ToString()
         {
@@ -193,7 +193,7 @@ namespace SOLNOTEC.Devices
             {
                 String unitText;
                 // Gives an empty string when no unit was ever recorded for the name.
-                return (units.TryGetValue(name, out unitText) ? unitText : string.Empty);
+                return units.TryGetValue(name, out unitText) ? unitText : string.Empty;
             }
         }
 
@@ -227,7 +227,7 @@ namespace SOLNOTEC.Devices
             {
                 String value;
                 // A missing name and a stored null both give otherwise, which is null by default.
-                return (Attributes.TryGetValue(name, out value) && value != null ? value : otherwise);
+                return Attributes.TryGetValue(name, out value) && value != null ? value : otherwise;
             }
         }
 

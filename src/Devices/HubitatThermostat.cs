@@ -32,9 +32,9 @@ namespace SOLNOTEC.Devices
             hasSync = false;
             // Celsius ranges run from 7 to 35 in steps of 0.5, Fahrenheit ranges from 45 to 95 in
             // steps of 1, and heat, cool and auto all share them.
-            int minimum = (isCentigrade ? 7 : 45);
-            int maximum = (isCentigrade ? 35 : 95);
-            double step = (isCentigrade ? 0.5 : 1);
+            int minimum = isCentigrade ? 7 : 45;
+            int maximum = isCentigrade ? 35 : 95;
+            double step = isCentigrade ? 0.5 : 1;
             heat = new SOLNOTECRange
             {
                 min = minimum,

@@ -89,8 +89,6 @@ public class CPLLCSDKDeviceSecuritySystem : CPLLCSDKDeviceModel {
 		// Update.
 		if (!driver.isLicensed || !dvc.isAvailable) {return;}
 
-		var system = this.system;
-
 		switch (alarm) {
 			case Alarm.Burglar: system.isBurglarAlarmActive = true; break;
 			case Alarm.Fire   : system.isFireAlarmActive    = true; break;
@@ -110,8 +108,6 @@ public class CPLLCSDKDeviceSecuritySystem : CPLLCSDKDeviceModel {
 		onConsole?.Invoke($"Clear Alarms on {dvc.Name} ({driver.isLicensed} / {dvc.isAvailable})");
 
 		if (!driver.isLicensed || !dvc.isAvailable) {return;}
-
-		var system = this.system;
 
 		system.isBurglarAlarmActive = false;
 		system.isFireAlarmActive    = false;
